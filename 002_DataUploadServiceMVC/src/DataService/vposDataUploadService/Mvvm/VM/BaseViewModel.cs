@@ -1,0 +1,26 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using MingUI;
+
+namespace EvmeTor.DataService.vposDataUploadService.Mvvm.VM
+{
+    public class BaseViewModel : ObservableObject
+    {
+        protected IPopupService popupService = new PopupService();
+
+        [ObservableProperty]
+        private string promptMessage;
+
+        public string PromptMessage
+        {
+            get => promptMessage;
+            set
+            {
+                if (promptMessage != value)
+                {
+                    promptMessage = value;
+                    OnPropertyChanged(nameof(PromptMessage));
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using EvmeTor.im.mqttKit.Model;
+using Newtonsoft.Json.Linq;
+
+namespace EvmeTor.Im.MqttKit.Model
+{
+    public class PublicChatMessage : MqttMessage<JObject>
+    {
+        /// <summary>
+        /// 发送者 ID（如 user_123）
+        /// </summary>
+        public string SenderId { get; set; }
+
+        /// <summary>
+        /// 接收者 ID（如 user_456）
+        /// </summary>
+        public string ReceiverId { get; set; }
+
+        /// <summary>
+        /// 消息是否已加密（可选端到端加密机制）
+        /// </summary>
+        public bool IsEncrypted { get; set; }
+
+        /// <summary>
+        /// 是否是离线消息（用户上线后首次接收）
+        /// </summary>
+        public bool IsOfflineMessage { get; set; }
+
+        /// <summary>
+        /// 提醒私聊功能的相关信息，再次查看此信息的时候不再显示。
+        /// 若为空或null，表示不弹出对话框。
+        /// </summary>
+        public string PleasePrivateTopic { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace EvmeTor.Security.Exceptions
+{
+	public class NetworkException : Exception
+	{
+        public NetworkException(string message) : base(message) { }
+    }
+}

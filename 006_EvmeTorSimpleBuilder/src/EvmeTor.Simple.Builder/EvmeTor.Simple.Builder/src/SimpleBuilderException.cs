@@ -1,0 +1,11 @@
+using System;
+
+namespace EvmeTor.Simple.Builder
+{
+    public class SimpleBuilderException : Exception
+    {
+        public SimpleBuilderException(string message) : base(message)
+        {
+        }
+    }
+}
