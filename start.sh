@@ -1,0 +1,14 @@
+#!/usr/bin/env bash
+# Starts the stand-ins and the program (under Xvfb when no display is set).
+set -eu
+cd "$(dirname "$0")"
+bash stubs/start.sh
+dotnet build 008_SplitUploadService/SplitUploadService.csproj -nologo -v q
+out=008_SplitUploadService/bin/Debug/net48
+[ -f "$out/SplitUploadService.exe" ] || { echo "start: $out/SplitUploadService.exe is not built yet (Program.cs is left out of the build, see the project file)" >&2; exit 1; }
+cp -n stubs/updater/Updater.exe "$out/"
+cd "$out"
+if [ -z "${DISPLAY:-}" ]; then
+  exec xvfb-run -a -s "-screen 0 1280x800x24" mono SplitUploadService.exe
+fi
+exec mono SplitUploadService.exe

@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+// The program keeps process-wide state (working folder, singletons, message boxes): one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SplitUploadService.Tests
+{
+    /// <summary>Closes the modal boxes that the code under test opens on this thread and records them.</summary>
+    public sealed class ModalBoxes : IDisposable
+    {
+        private readonly Timer timer = new Timer { Interval = 200 };
+        public readonly List<string> Shown = new List<string>();
+
+        public ModalBoxes()
+        {
+            timer.Tick += (s, e) =>
+            {
+                foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    var text = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(form);
+                    Shown.Add(form.Text + ": " + text);
+                    form.Close();
+                }
+            };
+            timer.Start();
+        }
+
+        public void Dispose() => timer.Dispose();
+    }
+
+    /// <summary>Runs a test in a fresh working folder.</summary>
+    public sealed class TempWorkDir : IDisposable
+    {
+        private readonly string old = Directory.GetCurrentDirectory();
+        public readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sus-" + Guid.NewGuid().ToString("N"));
+
+        public TempWorkDir()
+        {
+            Directory.CreateDirectory(Path);
+            Directory.SetCurrentDirectory(Path);
+        }
+
+        public void Dispose()
+        {
+            Directory.SetCurrentDirectory(old);
+            try { Directory.Delete(Path, true); } catch (IOException) { }
+        }
+
+        /// <summary>The checkout's folder, found from the test assembly's place.</summary>
+        public static string Repo()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (dir != null && !Directory.Exists(System.IO.Path.Combine(dir.FullName, "stubs"))) dir = dir.Parent;
+            return dir?.FullName;
+        }
+    }
+}
