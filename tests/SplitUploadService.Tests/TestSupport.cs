@@ -33,6 +33,17 @@ namespace SplitUploadService.Tests
         public void Dispose() => timer.Dispose();
     }
 
+    /// <summary>The POS database stand-in, reached through the program's own ODBC setting.</summary>
+    public static class PosDb
+    {
+        public static void Clear(params string[] tables)
+        {
+            foreach (var table in tables) EvmeTor.Market.Core.Database.Helper.DbHelperOdbc.ExecuteSql("DELETE FROM DBA." + table);
+        }
+
+        public static object Scalar(string sql) => EvmeTor.Market.Core.Database.Helper.DbHelperOdbc.ExecuteScalar(sql);
+    }
+
     /// <summary>Runs a test in a fresh working folder.</summary>
     public sealed class TempWorkDir : IDisposable
     {

@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using EvmeTor.Wholesale.DataService.Consts;
-using EvmeTor.Wholesale.DataService.Base;
 
 namespace EvmeTor.DataService.vposDataUploadService.Model.Entity
 {

@@ -1,10 +1,7 @@
 using System;
-using EvmeTor.Market.Core.Base.BaseModel;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Newtonsoft.Json;
-using EvmeTor.Wholesale.DataService.Consts;
-using EvmeTor.Wholesale.DataService.Base;
 
 namespace EvmeTor.DataService.vposDataUploadService.Model.Entity
 {

@@ -1,4 +1,3 @@
-using EvmeTor.Wholesale.DataService.Base;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel.DataAnnotations;

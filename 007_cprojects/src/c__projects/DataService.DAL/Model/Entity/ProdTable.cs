@@ -5,7 +5,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EvmeTor.Wholesale.DataService.DAL.Model.Entity
 {
-    [Table("DBA.prodtable", Schema = "DBA")]
+    [Table("prodtable", Schema = "DBA")]
     public class ProdTable
     {
         [Key]
