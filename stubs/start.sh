@@ -21,9 +21,12 @@ if ! listening 55432; then
   as_postgres "$pgbin/pg_ctl" -D "$pgdata" -l "$pgdata/server.log" -w \
     -o "-p 55432 -k $pgdata -c listen_addresses=127.0.0.1" start >/dev/null
 fi
+# the database is made anew whenever its setup or schema has changed
+sum=$(cat posdb/setup.sql ../008_SplitUploadService/db/vpos-schema.sql | sha1sum)
 fresh=
-if [ -z "$(psql -h 127.0.0.1 -p 55432 -U postgres -tAc "SELECT 1 FROM pg_database WHERE datname = 'vpos'")" ]; then
-  psql -h 127.0.0.1 -p 55432 -U postgres -q -c "CREATE ROLE dba LOGIN PASSWORD 'sql'" -c "CREATE DATABASE vpos OWNER dba"
+if [ "$(cat "$run/posdb.sum" 2>/dev/null)" != "$sum" ]; then
+  psql -h 127.0.0.1 -p 55432 -U postgres -q -c "DROP DATABASE IF EXISTS vpos WITH (FORCE)" -c "DROP ROLE IF EXISTS dba" \
+    -c "CREATE ROLE dba LOGIN PASSWORD 'sql'" -c "CREATE DATABASE vpos OWNER dba"
   psql -h 127.0.0.1 -p 55432 -U postgres -d vpos -q -v ON_ERROR_STOP=1 -f posdb/setup.sql
   fresh=1
 fi
@@ -33,6 +36,7 @@ if ! listening 55433; then
 fi
 if [ -n "$fresh" ]; then
   PGPASSWORD=sql psql -h 127.0.0.1 -p 55433 -U dba -d vpos -q -v ON_ERROR_STOP=1 -f ../008_SplitUploadService/db/vpos-schema.sql
+  echo "$sum" >"$run/posdb.sum"
 fi
 if ! odbcinst -q -s -n vpos >/dev/null 2>&1; then
   printf '[vpos]\nDescription=POS database stand-in (stubs/posdb)\nDriver=PostgreSQL Unicode\nServername=127.0.0.1\nPort=55433\nDatabase=vpos\nUsername=dba\nPassword=sql\n' >"$run/vpos.dsn"

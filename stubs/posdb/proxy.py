@@ -96,6 +96,9 @@ def statement(body):
 
 
 def rewrite(sql):
+    begin = re.match(r"(?is)\s*BEGIN\s*;", sql)  # psqlODBC opens its transactions in front of the statement
+    if begin:
+        return begin.group(0) + rewrite(sql[begin.end():])
     literals = []
 
     def keep(m):
@@ -116,7 +119,7 @@ def rewrite(sql):
     if top:
         s = s[:top.start()] + "SELECT " + s[top.end():]
         s = s.rstrip().rstrip(";").rstrip() + f" LIMIT {top.group(1)}"
-    m = re.match(r"(?is)\s*BEGIN\s+DECLARE\s+@(\w+)\s+\w+(?:\([^)]*\))?\s+(INSERT\b.*?)\s+SET\s+@\1\s*=\s*@@identity\s+SELECT\s+@\1\s+END\s*;?\s*$", s)
+    m = re.match(r"(?is)\s*BEGIN\s+DECLARE\s+@(\w+)\s+\w+(?:\([^)]*\))?\s+(INSERT\b.*?)\s+SET\s+@\1\s*=\s*(?:@@identity|NULL)\s+SELECT\s+@\1\s+END\s*;?\s*$", s)
     if m:
         s = f"SELECT dba.identity_insert($ins${m.group(2)}$ins$)"
     m = re.match(r"(?is)\s*IF\s+(NOT\s+)?EXISTS\s*(\(.*?\))\s*BEGIN\s+(.*?)\s+END\s+ELSE\s+BEGIN\s+(.*?)\s+END\s*;?\s*$", s)
