@@ -3,6 +3,7 @@ using EvmeTor.Market.Core;
 using EvmeTor.Market.Core.Dao;
 using EvmeTor.Wholesale.DataService.DAL;
 using Newtonsoft.Json.Linq;
+using ResultCode = EvmeTor.Security.Common.ResultCode;
 
 namespace EvmeTor.DataService.vposDataUploadService.Repository
 {

@@ -2,7 +2,6 @@ using EvmeTor.DataService.vposDataUploadService.Exceptions;
 using EvmeTor.DataService.vposDataUploadService.Model;
 using EvmeTor.DataService.vposDataUploadService.Model.Entity;
 using EvmeTor.DataService.vposDataUploadService.MVC.DAL;
-using EvmeTor.DataService.vposDataUploadService.MVC.Model;
 using EvmeTor.Market.Common.Util;
 using System.Collections.Generic;
 

@@ -1,8 +1,6 @@
 using EvmeTor.DataService.vposDataUploadService.Model.Entity;
-using EvmeTor.Market.Core.Ctrl;
 using EvmeTor.Market.Core.Dao;
 using EvmeTor.Wholesale.DataService.DAL.Dao;
-using EvmeTor.Wholesale.DataService.Model.Domain;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

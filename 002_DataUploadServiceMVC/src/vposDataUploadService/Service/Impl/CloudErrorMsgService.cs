@@ -1,5 +1,4 @@
 using EvmeTor.Market.Common.Util;
-using EvmeTor.Market.Core.Database.QueryAssit;
 using EvmeTor.DataService.vposDataUploadService.Model.BO;
 using EvmeTor.DataService.vposDataUploadService.Repository;
 using Newtonsoft.Json;

@@ -1,6 +1,5 @@
 using EvmeTor.Market.Common.Util;
 using EvmeTor.Market.Core.Database.Helper;
-using EvmeTor.Market.Core.Database.QueryAssit;
 using EvmeTor.DataService.vposDataUploadService.Api;
 using EvmeTor.DataService.vposDataUploadService.DAL;
 using EvmeTor.DataService.vposDataUploadService.Exceptions;
@@ -16,7 +15,6 @@ using System.Data.Odbc;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using EvmeTor.DataService.vposDataUploadService.Model.Other;
 
 //
 //This class is responsible for handling various operations 

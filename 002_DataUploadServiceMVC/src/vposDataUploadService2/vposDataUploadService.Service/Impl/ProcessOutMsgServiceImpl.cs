@@ -8,7 +8,6 @@ using EvmeTor.Market.Core;
 using EvmeTor.Market.Common;
 using EvmeTor.Market.Core.Service;
 using EvmeTor.DataService.vposDataUploadService.Model;
-using EvmeTor.Market.Context;
 using EvmeTor.Market.Common.Util;
 using Newtonsoft.Json.Linq;
 

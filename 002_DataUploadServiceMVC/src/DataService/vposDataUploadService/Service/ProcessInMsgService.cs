@@ -1,0 +1,6 @@
+namespace EvmeTor.DataService.vposDataUploadService.Service
+{
+    public interface ProcessInMsgService
+    {
+    }
+}
