@@ -43,4 +43,15 @@ if ! odbcinst -q -s -n vpos >/dev/null 2>&1; then
   odbcinst -i -s -l -f "$run/vpos.dsn" >/dev/null
 fi
 
+# cloud (auth, data upload, ERP cloud, SignalR hub) on 5080; rebuilt and restarted when its source changed
+sum=$(cat cloud/*.cs cloud/*.csproj | sha1sum)
+if [ "$(cat "$run/cloud.sum" 2>/dev/null)" != "$sum" ] || ! listening 5080; then
+  [ -f "$run/cloud.pid" ] && kill "$(cat "$run/cloud.pid")" 2>/dev/null && sleep 1
+  dotnet build cloud/CloudStub.csproj -nologo -v q -o "$run/cloud" >"$run/cloud-build.log" || { cat "$run/cloud-build.log"; exit 1; }
+  nohup dotnet "$run/cloud/CloudStub.dll" --urls http://127.0.0.1:5080 --fastline paytype >"$run/cloud.log" 2>&1 &
+  echo $! >"$run/cloud.pid"
+  wait_port 5080
+  echo "$sum" >"$run/cloud.sum"
+fi
+
 echo "stand-ins: ready"

@@ -44,6 +44,50 @@ namespace SplitUploadService.Tests
         public static object Scalar(string sql) => EvmeTor.Market.Core.Database.Helper.DbHelperOdbc.ExecuteScalar(sql);
     }
 
+    /// <summary>The cloud stand-in (stubs/cloud) and a configuration that points at it, for a market of its own.</summary>
+    public static class Cloud
+    {
+        public const string Url = "http://127.0.0.1:5080";
+        static readonly Random random = new Random();
+
+        public static EvmeTor.DataService.vposDataUploadService.Configuration.GlobalConfiguration Config() =>
+            new EvmeTor.DataService.vposDataUploadService.Configuration.GlobalConfiguration
+            {
+                store_id = random.Next(1000, 1000000), store_name = "Shop", merchantId = "m1", UserId = "u1",
+                access_token_url = Url + "/auth", cloud_sync_url = Url + "/dataupload", SignalRHost = Url + "/hubs/dataservice",
+                interval = 1, fastLinePeriod = 1,
+            };
+
+        public static Newtonsoft.Json.Linq.JToken Get(string path) =>
+            Newtonsoft.Json.Linq.JToken.Parse(new System.Net.WebClient().DownloadString(Url + path));
+
+        public static void Post(string path, string json)
+        {
+            var client = new System.Net.WebClient();
+            client.Headers[System.Net.HttpRequestHeader.ContentType] = "application/json";
+            client.UploadString(Url + path, json);
+        }
+
+        /// <summary>What the cloud received from one market.</summary>
+        public static List<Newtonsoft.Json.Linq.JToken> Uploaded(long market) =>
+            Get("/_stub/uploaded").Where(it => (long)it["market"] == market).ToList();
+    }
+
+    public static class Wait
+    {
+        public static T For<T>(Func<T> read, Func<T, bool> done, int seconds = 20)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            var value = read();
+            while (!done(value) && DateTime.Now < until)
+            {
+                System.Threading.Thread.Sleep(200);
+                value = read();
+            }
+            return value;
+        }
+    }
+
     /// <summary>Runs a test in a fresh working folder.</summary>
     public sealed class TempWorkDir : IDisposable
     {

@@ -105,7 +105,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
             {
                 validation = true;
                 // 处理失败
-                string error_msg = Convert.ToString(res.Item3);
+                string error_msg = Convert.ToString(res.error_msg);
                 validation = true;
 
                 // 将失败的记录标识为(Error Block)
