@@ -43,6 +43,12 @@ if ! odbcinst -q -s -n vpos >/dev/null 2>&1; then
   odbcinst -i -s -l -f "$run/vpos.dsn" >/dev/null
 fi
 
+# Kafka broker on 59092
+if ! listening 59092; then
+  nohup python3 kafka/broker.py 59092 >"$run/kafka.log" 2>&1 &
+  wait_port 59092
+fi
+
 # cloud (auth, data upload, ERP cloud, SignalR hub) on 5080; rebuilt and restarted when its source changed
 sum=$(cat cloud/*.cs cloud/*.csproj | sha1sum)
 if [ "$(cat "$run/cloud.sum" 2>/dev/null)" != "$sum" ] || ! listening 5080; then

@@ -6,12 +6,15 @@
 //                GetReportCount (from the rows uploaded to it), GET GetFastLineTables
 //   /erp         POST any endpoint: the ERP cloud's SQL for an upload confirmation
 //   /callback    POST any path: records the body (callback_url of in-messages)
+//   /hubs/dataservice  SignalR hub: SendMessage(message) records the store's status and messages
 // Routes under /_stub let tests and people see what it received and set the fast-line tables.
 // usage: dotnet run -- --urls http://127.0.0.1:5080 [--fastline t1,t2]
 using System.Collections.Concurrent;
+using Microsoft.AspNetCore.SignalR;
 using System.Text.Json.Nodes;
 
 var builder = WebApplication.CreateBuilder(args);
+builder.Services.AddSignalR();
 var app = builder.Build();
 var state = new CloudState(builder.Configuration["fastline"]);
 
@@ -99,7 +102,11 @@ app.MapPost("/callback/{**path}", async (HttpRequest req, string path) =>
     return Ok(null);
 });
 
+// ---- SignalR hub
+app.MapHub<DataServiceHub>("/hubs/dataservice");
+
 // ---- what it received, and its settings
+app.MapGet("/_stub/signalr", () => new JsonArray(DataServiceHub.Received.Select(s => s.DeepClone()).ToArray()));
 app.MapGet("/_stub/uploaded", () => state.Uploaded.Select(u => new { u.Market, u.Id, u.Table, u.Action, Content = u.Content?.ToJsonString(), u.NeedKafkaResp }));
 app.MapGet("/_stub/msgstatus", () => new JsonArray(state.MsgStatuses.Select(s => s.DeepClone()).ToArray()));
 app.MapGet("/_stub/callbacks", () => new JsonArray(state.Callbacks.Select(s => s.DeepClone()).ToArray()));
@@ -107,6 +114,17 @@ app.MapPost("/_stub/fastline", (string[] tables) => state.FastLineTables = table
 app.MapPost("/_stub/tokens/revoke", () => state.Tokens.Clear());
 
 app.Run();
+
+class DataServiceHub : Hub
+{
+    public static readonly ConcurrentQueue<JsonNode> Received = new();
+
+    public void SendMessage(string message)
+    {
+        var query = Context.GetHttpContext()?.Request.Query;
+        Received.Enqueue(new JsonObject { ["storeId"] = query?["storeId"].ToString(), ["storeName"] = query?["storeName"].ToString(), ["message"] = JsonNode.Parse(message) });
+    }
+}
 
 record Upload(long Market, long Id, string Table, string Action, JsonNode Content, bool NeedKafkaResp);
 

@@ -6,7 +6,7 @@ using EvmeTor.Market.Common.Util;
 namespace EvmeTor.DataService.vposDataUploadService
 {
     /// <summary>
-    /// 服务的状态和错误经 SignalR 报告给云端 (配置之前只写日志)
+    /// 服务的状态和错误经 SignalR 报告给云端 (配置之前只写日志); Init 交来的监视器(Kafka)同样使用新配置
     /// </summary>
     public class SignalRClient
     {
@@ -14,27 +14,34 @@ namespace EvmeTor.DataService.vposDataUploadService
 
         public static SignalRClient Instance { get; } = new SignalRClient();
 
+        private ServiceMonitor signalRMonitor;
         private ServiceMonitor monitor;
+
+        public void Init(ServiceMonitor monitor)
+        {
+            this.monitor = monitor;
+        }
 
         public void RefreshConfiguration(GlobalConfiguration config)
         {
-            if (monitor == null)
+            if (signalRMonitor == null)
             {
-                monitor = new SignalRServiceMonitor();
+                signalRMonitor = new SignalRServiceMonitor();
             }
-            monitor.RefreshConfiguration(config);
+            signalRMonitor.RefreshConfiguration(config);
+            monitor?.RefreshConfiguration(config);
         }
 
         public void ReportStatus(ServiceStatus status)
         {
             Log.i(TAG, "Status: " + status);
-            monitor?.ReportStatus(status);
+            signalRMonitor?.ReportStatus(status);
         }
 
         public void ReportError(string msg)
         {
             Log.e(TAG, msg);
-            monitor?.SendPlainText(msg);
+            signalRMonitor?.SendPlainText(msg);
         }
     }
 }

@@ -2,7 +2,6 @@ using EvmeTor.DataService.vposData.UploadService;
 using EvmeTor.DataService.vposDataDownloadService;
 using EvmeTor.DataService.vposDataUploadService;
 using EvmeTor.DataService.vposDataUploadService.Configuration;
-using EvmeTor.Market.Assist.Service;
 using EvmeTor.Market.Common.Util;
 using EvmeTor.Market.Core;
 using EvmeTor.Market.Core.Task;
