@@ -4,7 +4,8 @@
 //   /dataupload  POST SyncData (jobs in, processed ids out, blocked at the first job it can't take),
 //                GET SyncData?job_id=, POST SyncToMsgStatus, GET GetTranCount / GetTransNo /
 //                GetReportCount (from the rows uploaded to it), GET GetFastLineTables
-//   /erp         POST any endpoint: the ERP cloud's SQL for an upload confirmation
+//   /erp         POST any endpoint {mkt_id, tables, date}: for each table, the count the cloud has of
+//                that day and the SQL that counts the POS's own rows (an upload confirmation)
 //   /callback    POST any path: records the body (callback_url of in-messages)
 //   /hubs/dataservice  SignalR hub: SendMessage(message) records the store's status and messages
 // Routes under /_stub let tests and people see what it received and set the fast-line tables.
@@ -94,6 +95,25 @@ app.MapGet("/dataupload/GetReportCount", (HttpRequest req, string date) => !Auth
 }));
 app.MapGet("/dataupload/GetFastLineTables", (HttpRequest req) => !Authorized(req) ? Fail(401, "Unauthorized")
     : Ok(new JsonArray(state.FastLineTables.Select(t => (JsonNode)new JsonObject { ["tablename"] = t }).ToArray())));
+
+// ---- ERP cloud
+var dateColumns = new Dictionary<string, string> { ["paytype"] = "order_date", ["t_stn_sum_rpt"] = "ss_date", ["t_dept_sales_rpt"] = "dsr_date" };
+app.MapPost("/erp/{**endpoint}", async (HttpRequest req, string endpoint) =>
+{
+    if (!Authorized(req)) return new JsonObject { ["status"] = 401, ["message"] = "Unauthorized" };
+    var body = JsonNode.Parse(await new StreamReader(req.Body).ReadToEndAsync());
+    var tables = body?["tables"]?.AsArray().Select(t => t.ToString()).ToList();
+    var date = body?["date"]?.ToString();
+    var market = body?["mkt_id"]?.GetValue<long>() ?? 0;
+    if (tables == null || date == null || tables.Any(t => !dateColumns.ContainsKey(t)))
+        return new JsonObject { ["status"] = 400, ["message"] = $"{endpoint}: 'tables' ({string.Join(", ", dateColumns.Keys)}) and 'date' are required." };
+    return (JsonNode)new JsonArray(tables.Select(t => (JsonNode)new JsonObject
+    {
+        ["name"] = t,
+        ["sql"] = $"SELECT COUNT(*) AS cnt FROM DBA.{t} WHERE {dateColumns[t]} = '{date}'",
+        ["count"] = state.Uploaded.Count(u => u.Market == market && u.Table == t && u.Content?[dateColumns[t]]?.ToString().StartsWith(date) == true),
+    }).ToArray());
+});
 
 // ---- callbacks
 app.MapPost("/callback/{**path}", async (HttpRequest req, string path) =>

@@ -96,7 +96,7 @@ def statement(body):
 
 
 def rewrite(sql):
-    begin = re.match(r"(?is)\s*BEGIN\s*;", sql)  # psqlODBC opens its transactions in front of the statement
+    begin = re.match(r"(?is)\s*(?:BEGIN|SAVEPOINT\s+\w+)\s*;", sql)  # psqlODBC's transaction and savepoint before a statement
     if begin:
         return begin.group(0) + rewrite(sql[begin.end():])
     literals = []

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SplitUploadService.Tests
 {
-    /// <summary>Closes the modal boxes that the code under test opens on this thread and records them.</summary>
+    /// <summary>Closes the message boxes that the code under test opens on this thread and records them.</summary>
     public sealed class ModalBoxes : IDisposable
     {
         private readonly Timer timer = new Timer { Interval = 200 };
@@ -20,7 +20,7 @@ namespace SplitUploadService.Tests
         {
             timer.Tick += (s, e) =>
             {
-                foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+                foreach (var form in Application.OpenForms.Cast<Form>().Where(it => it.GetType().Name.Contains("MessageBox")).ToList())
                 {
                     var text = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(form);
                     Shown.Add(form.Text + ": " + text);
