@@ -355,3 +355,22 @@ CREATE TABLE DBA.t_empl_profile (
     PRIMARY KEY (empl_no)
 );
 
+
+-- a transaction's other tables, and the day reports (fix missing transactions)
+CREATE TABLE DBA.t_trn_detail (sale_order_no VARCHAR(20), entry_no INTEGER, station INTEGER, p_code VARCHAR(20), PRIMARY KEY (sale_order_no, entry_no, station));
+CREATE TABLE DBA.t_pccw_trns (pccw_no INTEGER, pccw_station INTEGER, pccw_stn INTEGER, pccw_tran_id VARCHAR(20), PRIMARY KEY (pccw_no, pccw_station));
+CREATE TABLE DBA.t_pos_tender (pt_auto_id INTEGER PRIMARY KEY, pt_stn_no INTEGER, pt_trn_no VARCHAR(20));
+CREATE TABLE DBA.t_pos_payment (pp_no INTEGER PRIMARY KEY, pp_station INTEGER, pp_trn_no VARCHAR(20));
+CREATE TABLE DBA.t_pos_tax_info (ti_trn_no VARCHAR(20), ti_stn INTEGER, ti_grp_no INTEGER, PRIMARY KEY (ti_trn_no, ti_stn, ti_grp_no));
+CREATE TABLE DBA.t_loty_trns (lt_trn_no VARCHAR(20), lt_station INTEGER, PRIMARY KEY (lt_trn_no, lt_station));
+CREATE TABLE DBA.t_cmr_deposit (dpt_trn_no INTEGER PRIMARY KEY, dpt_cmpl_stn INTEGER, dpt_cmpl_trn VARCHAR(20), dpt_stn_no INTEGER, dpt_trn_code VARCHAR(20));
+CREATE TABLE DBA.t_pos_coupon (cu_idx INTEGER PRIMARY KEY, cu_station INTEGER, cu_trn VARCHAR(20));
+CREATE TABLE DBA.t_pos_ticket (pt_id INTEGER PRIMARY KEY, pt_station INTEGER, pt_trn VARCHAR(20));
+CREATE TABLE DBA.t_pos_subcharge (ps_trn_no VARCHAR(20), ps_stn INTEGER, ps_id INTEGER, PRIMARY KEY (ps_trn_no, ps_stn, ps_id));
+CREATE TABLE DBA.t_sales_commission (cms_id INTEGER PRIMARY KEY, cms_stn INTEGER, cms_trn_no VARCHAR(20));
+CREATE TABLE DBA.t_pos_rewards_issued (pri_code VARCHAR(20) PRIMARY KEY, pri_i_trn VARCHAR(22), pri_r_trn VARCHAR(22));
+CREATE TABLE DBA.t_parking_voucher (pv_id INTEGER PRIMARY KEY, pv_trn_no VARCHAR(22));
+CREATE TABLE DBA.t_cleanup_trn (cu_item VARCHAR(20), cu_date DATE, cu_loc INTEGER, cu_trn_type CHAR(1), cu_qty NUMERIC(14,4), cu_sett_qty NUMERIC(14,4),
+    cu_amt NUMERIC(14,4), cu_cost NUMERIC(14,4), PRIMARY KEY (cu_item, cu_date, cu_loc, cu_trn_type));
+CREATE TABLE DBA.t_stn_sum_rpt (ss_stn INTEGER, ss_date DATE, ss_amt NUMERIC(14,4), PRIMARY KEY (ss_stn, ss_date));
+CREATE TABLE DBA.t_dept_sales_rpt (dsr_dep_id INTEGER, dsr_date DATE, dsr_amt NUMERIC(14,4), PRIMARY KEY (dsr_dep_id, dsr_date));

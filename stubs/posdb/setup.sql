@@ -67,3 +67,27 @@ LEFT JOIN (SELECT u.table_name, u.column_name FROM information_schema.table_cons
 WHERE c.table_schema = 'dba';
 GRANT USAGE ON SCHEMA sys TO dba;
 GRANT SELECT ON sys.syscolumns TO dba;
+
+-- DBA.pr_create_upload_json 'table', 'column:value|column:value', action: the table's rows that the
+-- key values name, each as an upload message in t_out_csmsg; returns how many
+CREATE FUNCTION dba.pr_create_upload_json(table_name text, key_values text, action_type text) RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE
+  pair text;
+  columns text[] := '{}';
+  conditions text[] := '{}';
+  content jsonb;
+  n integer := 0;
+BEGIN
+  FOREACH pair IN ARRAY string_to_array(key_values, '|') LOOP
+    columns := columns || split_part(pair, ':', 1);
+    conditions := conditions || format('%I = %L', split_part(pair, ':', 1), substr(pair, length(split_part(pair, ':', 1)) + 2));
+  END LOOP;
+  FOR content IN EXECUTE format('SELECT to_jsonb(t) FROM dba.%I t WHERE %s', table_name, array_to_string(conditions, ' AND ')) LOOP
+    INSERT INTO dba.t_out_csmsg (oc_data, oc_create_time, oc_status, oc_table)
+    VALUES (jsonb_build_object('table_name', table_name, 'pk', array_to_string(columns, '|'), 'action_type', action_type,
+                               'requestUserId', substr(md5(random()::text), 1, 20), 'content', content)::text,
+            LOCALTIMESTAMP, 'R', table_name);
+    n := n + 1;
+  END LOOP;
+  RETURN n;
+END $$;

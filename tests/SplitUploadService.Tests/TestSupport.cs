@@ -16,7 +16,8 @@ namespace SplitUploadService.Tests
         private readonly Timer timer = new Timer { Interval = 200 };
         public readonly List<string> Shown = new List<string>();
 
-        public ModalBoxes()
+        /// <param name="answer">the button to press, else the box is closed</param>
+        public ModalBoxes(string answer = null)
         {
             timer.Tick += (s, e) =>
             {
@@ -24,7 +25,8 @@ namespace SplitUploadService.Tests
                 {
                     var text = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(form);
                     Shown.Add(form.Text + ": " + text);
-                    form.Close();
+                    var button = form.Controls.OfType<Button>().FirstOrDefault(it => it.Text.Replace("&", "") == answer);
+                    if (button != null) button.PerformClick(); else form.Close();
                 }
             };
             timer.Start();
@@ -75,6 +77,17 @@ namespace SplitUploadService.Tests
 
     public static class Wait
     {
+        /// <summary>Runs this thread's messages (as a window's thread does) until done.</summary>
+        public static void OnUi(Func<bool> done, int seconds = 30)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            while (!done() && DateTime.Now < until)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
+        }
+
         public static T For<T>(Func<T> read, Func<T, bool> done, int seconds = 20)
         {
             var until = DateTime.Now.AddSeconds(seconds);

@@ -24,19 +24,17 @@ using EvmeTor.DataService.vposDataUploadService.Mvvm.VM;
 
 namespace EvmeTor.DataService.vposDataUploadService.Mvvm
 {
-    internal class FixedTranViewModel : BaseViewModel
+    internal partial class FixedTranViewModel : BaseViewModel
     {
         AppRepository appRepository = new AppRepository();
         TranOrderServiceImpl tranOrderService = new TranOrderServiceImpl();
 
-        [ObservableProperty]
         public ObservableCollection<TransVO> LossOrders = new ObservableCollection<TransVO>();
 
         public FixedTranViewModel()
         {
             IncrementCommand = new RelayCommand(Increment);
             OnLoadCommand = new RelayCommand(OnLoad);
-            CompareTrnCommand = new AsyncRelayCommand<DateTime>(CompareTrnAsync);
             OnUploadCommand = new AsyncRelayCommand<TranCheckerDTO>(UploadTransAsync);
 
             OnloadAsyncCommand = new AsyncRelayCommand(OnloadAsync);
@@ -115,11 +113,8 @@ namespace EvmeTor.DataService.vposDataUploadService.Mvvm
 
         public IRelayCommand OnLoadCommand { get; }
 
-        public IRelayCommand CompareTrnCommand { get; }
-
         public IRelayCommand OnUploadCommand { get; }
 
-        [ObservableProperty]
         private ObservableCollection<TransVO> Orders = new ObservableCollection<TransVO>();
 
         private List<TransVO> _dataSource;

@@ -1,9 +1,11 @@
 using EvmeTor.DataService.vposDataUploadService.Configuration;
+using EvmeTor.DataService.vposDataUploadService.Mvvm.View;
 using EvmeTor.DataService.vposDataUploadService.Repository;
 using EvmeTor.Market.Common.Util;
 using EvmeTor.Market.Core;
 using EvmeTor.Market.Core.Task;
 using EvmeTor.Market.Core.UI;
+using EvmeTor.Ming.Core;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -36,7 +38,7 @@ namespace EvmeTor.DataService.vposDataDownloadService
             Window = window;
             forms[ServiceMenu.Config] = window.CreateSettingForm;
             OnCreateMenu();
-            Window.SetServiceMenu(menu.Select(it => new KeyValuePair<string, Action>(it.ToString(), () => OnShowForm(it))));
+            Window.SetServiceMenu(menu.Select(it => new KeyValuePair<string, Action>(EnumExtractor.GetEnumDesc(it), () => OnShowForm(it))));
 
             var config = OnLoadConfig();
             if (config == null)
@@ -96,10 +98,11 @@ namespace EvmeTor.DataService.vposDataDownloadService
         }
 
         /// <summary>
-        /// 服务菜单: 注册了窗口的项
+        /// 服务菜单: 注册了窗口的项 (补传交易, 主窗口的设置)
         /// </summary>
         public virtual void OnCreateMenu()
         {
+            forms[ServiceMenu.FixedTran] = () => new FrmFixedTran();
             foreach (var key in forms.Keys) menu.Add(key);
         }
 

@@ -7,7 +7,6 @@ namespace EvmeTor.DataService.vposDataUploadService.Mvvm.VM
     {
         protected IPopupService popupService = new PopupService();
 
-        [ObservableProperty]
         private string promptMessage;
 
         public string PromptMessage
