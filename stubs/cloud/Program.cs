@@ -1,6 +1,6 @@
 // Stand-in for the cloud that the upload service talks to (the maker's servers can't be had here).
 // One ASP.NET Core app on loopback; every answer is computed from what it was sent:
-//   /auth        GET api/clients (a merchant's client id and secret), POST api/token (a bearer token)
+//   /auth        GET api/clients (a merchant's client id and secret), POST api/token (a signed bearer token)
 //   /dataupload  POST SyncData (jobs in, processed ids out, blocked at the first job it can't take),
 //                GET SyncData?job_id=, POST SyncToMsgStatus, GET GetTranCount / GetTransNo /
 //                GetReportCount (from the rows uploaded to it), GET GetFastLineTables
@@ -22,7 +22,13 @@ var state = new CloudState(builder.Configuration["fastline"]);
 JsonObject Ok(JsonNode data) => new JsonObject { ["code"] = 200, ["msg"] = "success", ["data"] = data };
 JsonObject Fail(int code, string msg) => new JsonObject { ["code"] = code, ["msg"] = msg };
 long Market(HttpRequest req) => long.TryParse(req.Headers["marketid"], out var id) ? id : 0;
-bool Authorized(HttpRequest req) => state.Tokens.ContainsKey(req.Headers.Authorization.ToString().Replace("Bearer ", ""));
+// tokens are signed (client.issued.signature), so they outlive a restart of the stand-in; revoking refuses older ones
+string Sign(string text) => Convert.ToHexString(System.Security.Cryptography.HMACSHA256.HashData("vpos-cloud-stand-in"u8.ToArray(), System.Text.Encoding.UTF8.GetBytes(text)));
+bool Authorized(HttpRequest req)
+{
+    var parts = req.Headers.Authorization.ToString().Replace("Bearer ", "").Split('.');
+    return parts.Length == 3 && Sign(parts[0] + "." + parts[1]) == parts[2] && long.TryParse(parts[1], out var issued) && issued >= state.NotBefore;
+}
 
 // ---- auth
 app.MapGet("/auth/api/clients", (string merchant_id, string env) =>
@@ -35,8 +41,8 @@ app.MapPost("/auth/api/token", (HttpRequest req) =>
     var form = req.Form;
     if (!state.Clients.Values.Any(c => c.Id == form["client_id"] && c.Secret == form["client_secret"]))
         return Results.Json(new JsonObject { ["error"] = "invalid_client" }, statusCode: 401);
-    var token = Guid.NewGuid().ToString("N");
-    state.Tokens[token] = form["client_id"];
+    var issued = $"{form["client_id"]}.{DateTime.UtcNow.Ticks}";
+    var token = issued + "." + Sign(issued);
     return Results.Json(new JsonObject { ["access_token"] = token, ["token_type"] = "Bearer" });
 });
 
@@ -131,7 +137,7 @@ app.MapGet("/_stub/uploaded", () => state.Uploaded.Select(u => new { u.Market, u
 app.MapGet("/_stub/msgstatus", () => new JsonArray(state.MsgStatuses.Select(s => s.DeepClone()).ToArray()));
 app.MapGet("/_stub/callbacks", () => new JsonArray(state.Callbacks.Select(s => s.DeepClone()).ToArray()));
 app.MapPost("/_stub/fastline", (string[] tables) => state.FastLineTables = tables);
-app.MapPost("/_stub/tokens/revoke", () => state.Tokens.Clear());
+app.MapPost("/_stub/tokens/revoke", () => state.NotBefore = DateTime.UtcNow.Ticks);
 
 app.Run();
 
@@ -151,7 +157,7 @@ record Upload(long Market, long Id, string Table, string Action, JsonNode Conten
 class CloudState(string fastline)
 {
     public ConcurrentDictionary<string, (string Id, string Secret)> Clients = new();
-    public ConcurrentDictionary<string, string> Tokens = new();
+    public long NotBefore;
     public ConcurrentDictionary<string, JsonObject> Jobs = new();
     public ConcurrentQueue<Upload> Uploaded = new();
     public ConcurrentQueue<JsonNode> MsgStatuses = new();
