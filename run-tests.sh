@@ -3,4 +3,4 @@
 set -eu
 cd "$(dirname "$0")"
 bash stubs/start.sh
-xvfb-run -a dotnet test SplitUploadService.sln
+xvfb-run -a dotnet test SplitUploadService.sln --blame-hang-timeout 5m

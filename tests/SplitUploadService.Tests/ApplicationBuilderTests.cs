@@ -52,10 +52,12 @@ namespace SplitUploadService.Tests
         public void DebugFileTurnsTheLanCheckOff()
         {
             using (var dir = new TempWorkDir())
+            using (var boxes = new ModalBoxes())
             {
                 Assert.True(Start(19122).Launched);
                 File.WriteAllText(Path.Combine(dir.Path, ".debug"), "");
                 Assert.True(Start(19122).Launched);
+                Assert.Empty(boxes.Shown);
             }
         }
 
@@ -63,6 +65,7 @@ namespace SplitUploadService.Tests
         public void MainWindowBindsTheRegisteredExceptionHandler()
         {
             using (new TempWorkDir())
+            using (new ModalBoxes())
             {
                 Start(19123);
                 var error = new InvalidOperationException("boom");

@@ -37,8 +37,10 @@ namespace SplitUploadService.Tests
         public void HomeWindowRunsTheServiceShowsAboutAndStopsOnExit()
         {
             using (new TempWorkDir())
+            using (var boxes = new ModalBoxes())
             using (var steps = new System.Windows.Forms.Timer { Interval = 300 })
             {
+                var until = DateTime.Now.AddSeconds(60);
                 var config = SavedConfig();
                 AppDesc.Instance.Load(typeof(UploadHomeWindow).Assembly);
                 var window = new UploadHomeWindow(0);
@@ -51,6 +53,7 @@ namespace SplitUploadService.Tests
                 {
                     var home = window.Home;
                     if (home == null) return;
+                    if (DateTime.Now > until) step = 2;
                     if (step == 0 && Statuses(config.store_id).Contains("start"))
                     {
                         step = 1;
@@ -73,6 +76,7 @@ namespace SplitUploadService.Tests
 
                 window.OnLaunchApp();
 
+                Assert.Empty(boxes.Shown);
                 Assert.Equal(new[] { "Service", "Setting", "About" }, menu);
                 Assert.StartsWith(AppDesc.Instance.Name + "\r\nVersion " + AppDesc.Instance.Version, about);
                 Assert.Equal(new[] { "start", "stop" }, Wait.For(() => Statuses(config.store_id), it => it.Count == 2));
