@@ -49,6 +49,13 @@ if ! listening 59092; then
   wait_port 59092
 fi
 
+# MQTT: Debian's mosquitto on 51883
+if ! listening 51883; then
+  printf 'listener 51883 127.0.0.1\nallow_anonymous true\n' >"$run/mosquitto.conf"
+  nohup mosquitto -c "$run/mosquitto.conf" >"$run/mosquitto.log" 2>&1 &
+  wait_port 51883
+fi
+
 # cloud (auth, data upload, ERP cloud, SignalR hub) on 5080; rebuilt and restarted when its source changed
 sum=$(cat cloud/*.cs cloud/*.csproj | sha1sum)
 if [ "$(cat "$run/cloud.sum" 2>/dev/null)" != "$sum" ] || ! listening 5080; then

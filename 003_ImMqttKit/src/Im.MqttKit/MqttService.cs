@@ -1,7 +1,6 @@
 using EvmeTor.im.mqttKit.Model;
 using EvmeTor.Market.Common.Util;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Packets;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -48,7 +47,7 @@ namespace EvmeTor.Im.MqttKit
             _brokerHost = brokerHost;
             _brokerPort = brokerPort;
             _clientId = clientId;
-            var factory = new MqttFactory();
+            var factory = new MqttClientFactory();
             _client = factory.CreateMqttClient();
 
             _options = new MqttClientOptionsBuilder()
@@ -146,7 +145,7 @@ namespace EvmeTor.Im.MqttKit
         private async Task OnMessageReceived(MqttApplicationMessageReceivedEventArgs args)
         {
             string topic = args.ApplicationMessage.Topic;
-            string msg = Encoding.UTF8.GetString(args.ApplicationMessage.PayloadSegment.Array);
+            string msg = Encoding.UTF8.GetString(args.ApplicationMessage.Payload);
 
             foreach (var subscription in subscribeTopics)
             {
