@@ -171,6 +171,42 @@ namespace SplitUploadService.Tests
             }
         }
 
+        [Fact]
+        public void SlowLineMarksTheBlockedJobAndRetriesAfterAnExpiredToken()
+        {
+            using (new TempWorkDir())
+            {
+                PosDb.Clear("t_out_csmsg");
+                var config = SavedConfig();
+                var dao = new OutMsgDao();
+                foreach (var action in new[] { "I", "X", "U" })
+                {
+                    var data = new JObject { { "table_name", "t_brand_lst" }, { "pk", "bnd_id" }, { "action_type", action }, { "requestUserId", "r" }, { "content", new JObject { { "bnd_id", action } } } };
+                    dao.Add(new OutCsMsg { Data = data.ToString(), tableName = "t_brand_lst" });
+                }
+                var ids = dao.ListAll().Select(it => it.Id).ToList();
+
+                var service = new EvmeTor.DataService.vposData.SplitUploadService.SplitUploadService();
+                service.OnLoadTask(null);
+                Assert.True(service.CheckEverythingReady());
+                Cloud.Post("/_stub/tokens/revoke", "");
+                var slowLine = service.GetTask().Single(it => it is UploadSlowLineTask);
+                slowLine.Execute();
+                try
+                {
+                    var uploaded = Wait.For(() => Cloud.Uploaded(config.store_id), it => it.Count == 2);
+                    Assert.Equal(new[] { ids[0], ids[2] }, uploaded.Select(it => (long)it["id"]).OrderBy(it => it));
+                    var left = Wait.For(() => dao.ListAllStatus("E").Concat(dao.ListAll()).ToList(), it => it.Count == 1);
+                    Assert.Equal(ids[1], left.Single().Id);
+                    Assert.Equal($"Job {ids[1]}: unknown table or action 'X'.", left.Single().ErrMsg);
+                }
+                finally
+                {
+                    service.OnShutDown();
+                }
+            }
+        }
+
         static string Produce(string topic, string key, string value)
         {
             using (var producer = new ProducerBuilder<string, string>(new ProducerConfig { BootstrapServers = "127.0.0.1:59092" }).Build())
