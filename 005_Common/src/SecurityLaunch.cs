@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading.Tasks;
+using System.Threading;
 using EvmeTor.Security.Common;
 using EvmeTor.Security.Exceptions;
 using EvmeTor.Security.Uitls;
@@ -142,13 +142,13 @@ namespace EvmeTor.Security
             }
 
             listener = server;
-            Task.Run(() => AnswerIdentity(server));
+            new Thread(() => AnswerIdentity(server)) { IsBackground = true, Name = "SecurityLaunch" }.Start();
             fnLaunch?.Invoke();
         }
 
         private void AnswerIdentity(TcpListener server)
         {
-            while (true)
+            while (listener == server)
             {
                 try
                 {
@@ -161,14 +161,9 @@ namespace EvmeTor.Security
                         writer.WriteLine(ObjParserUtil.ToKeyValueString(CommResult<string>.Ok(GetIdentity())));
                     }
                 }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
                 catch (Exception ex)
                 {
-                    if (server.Server == null || !server.Server.IsBound) return;
-                    Console.WriteLine("SecurityLaunch: " + ex.Message);
+                    if (listener == server) Console.WriteLine("SecurityLaunch: " + ex.Message);
                 }
             }
         }

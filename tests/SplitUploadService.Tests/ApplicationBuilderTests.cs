@@ -6,8 +6,11 @@ using Xunit;
 
 namespace SplitUploadService.Tests
 {
-    public class ApplicationBuilderTests
+    public class ApplicationBuilderTests : IDisposable
     {
+        /// <summary>Each test's first instance stops listening, as the program does on exit.</summary>
+        public void Dispose() => EvmeTor.Security.SecurityLaunch.Instance.Dispose();
+
         class Window : SimpleWindow
         {
             public bool Launched;

@@ -13,8 +13,15 @@ using Xunit;
 
 namespace SplitUploadService.Tests
 {
-    public class FixedTranTests
+    public class FixedTranTests : IDisposable
     {
+        /// <summary>Lets the prompts close and gives the thread back without the window context.</summary>
+        public void Dispose()
+        {
+            Wait.OnUi(() => Application.OpenForms.Count == 0, 10);
+            SynchronizationContext.SetSynchronizationContext(null);
+        }
+
         static readonly DateTime day = new DateTime(2024, 7, 1);
 
         static void Sql(string sql) => DbHelperOdbc.ExecuteSql(sql);

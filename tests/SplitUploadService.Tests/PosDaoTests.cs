@@ -17,7 +17,7 @@ namespace SplitUploadService.Tests
             var dao = new InMsgDao();
             dao.Insert(new InCsMsg { Data = "{\"a\":1}", StoreId = 7 });
             dao.Insert(new InCsMsg { Data = "{\"a\":2}", StoreId = 7 });
-            var rows = dao.ListRecordByStatus("R");
+            var rows = dao.ListRecordByStatus("R").OrderBy(it => it.Id).ToList();
             Assert.Equal(new[] { "{\"a\":1}", "{\"a\":2}" }, rows.Select(it => it.Data));
             Assert.Equal(2, dao.ListCountByStatus("R"));
             Assert.Single(dao.ListPendingTopRecord(1));
