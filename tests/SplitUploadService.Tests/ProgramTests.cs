@@ -49,6 +49,7 @@ namespace SplitUploadService.Tests
                 var step = 0;
                 string[] menu = null;
                 string about = null;
+                var aboutClosed = false;
                 steps.Tick += (s, e) =>
                 {
                     var home = window.Home;
@@ -58,7 +59,11 @@ namespace SplitUploadService.Tests
                     {
                         step = 1;
                         menu = home.MainMenuStrip.Items.Cast<ToolStripItem>().Select(it => it.Text).ToArray();
-                        home.BeginInvoke((Action)(() => home.MainMenuStrip.Items[2].PerformClick()));
+                        home.BeginInvoke((Action)(() =>
+                        {
+                            home.MainMenuStrip.Items[2].PerformClick();
+                            aboutClosed = true;
+                        }));
                     }
                     else if (step == 1 && Application.OpenForms.OfType<CommAboutMe>().FirstOrDefault() is CommAboutMe dialog)
                     {
@@ -66,7 +71,7 @@ namespace SplitUploadService.Tests
                         about = dialog.Controls[0].Text;
                         dialog.Close();
                     }
-                    else if (step == 2)
+                    else if (step == 2 && (aboutClosed || DateTime.Now > until))
                     {
                         step = 3;
                         home.Close();
