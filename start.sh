@@ -5,7 +5,7 @@ cd "$(dirname "$0")"
 bash stubs/start.sh
 dotnet build 008_SplitUploadService/SplitUploadService.csproj -nologo -v q
 out=008_SplitUploadService/bin/Debug/net48
-[ -f "$out/SplitUploadService.exe" ] || { echo "start: $out/SplitUploadService.exe is not built yet (Program.cs is left out of the build, see the project file)" >&2; exit 1; }
+[ -f "$out/SplitUploadService.exe" ] || { echo "start: the build did not produce $out/SplitUploadService.exe" >&2; exit 1; }
 cp -n stubs/updater/Updater.exe "$out/"
 cd "$out"
 if [ -z "${DISPLAY:-}" ]; then

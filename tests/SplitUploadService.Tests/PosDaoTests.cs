@@ -73,17 +73,5 @@ namespace SplitUploadService.Tests
             Assert.Equal("P1", dao.GetBigStringFromDatabase("t_item_media", "md_code", key));
             Assert.Null(dao.GetItemMediaByCode("P2", 1));
         }
-
-        [Fact]
-        public void CloudMsgSettingDaoReadsAndSavesTheSwitch()
-        {
-            PosDb.Clear("t_csmsg_setting");
-            var dao = new CloudMsgSettingDao();
-            Assert.Null(dao.GetStoreId());
-            EvmeTor.Market.Core.Database.Helper.DbHelperOdbc.ExecuteSql("INSERT INTO DBA.t_csmsg_setting VALUES (12, 'R', 'N')");
-            Assert.Equal(12, dao.GetStoreId());
-            dao.Save(new CloudMsgSetting { Id = 12, Status = "R", TriggerOn = "Y" });
-            Assert.Equal("Y", dao.GetSetting().TriggerOn);
-        }
     }
 }

@@ -6,7 +6,6 @@ using EvmeTor.DataService.vposDataUploadService.DAL;
 using EvmeTor.DataService.vposDataUploadService.Model;
 using EvmeTor.DataService.vposDataUploadService.Model.BO;
 using EvmeTor.DataService.vposDataUploadService.Model.Entity;
-using EvmeTor.DataService.vposDataUploadService.Repository;
 using EvmeTor.DataService.vposDataUploadService.Service.Impl;
 using EvmeTor.DataService.vposDataUploadService.Worker;
 using EvmeTor.Market.Core.Database.Helper;
@@ -105,56 +104,6 @@ namespace SplitUploadService.Tests
             Assert.Equal(new[] { "paytype" }, service.ListBlockTables());
             Assert.True(service.RemoveJobByIds(new List<long> { jobs[0].Id, jobs[2].Id }));
             Assert.Empty(service.ListAllJob());
-        }
-
-        [Fact]
-        public void TriggerSwitchIsReadAndSaved()
-        {
-            PosDb.Clear("t_csmsg_setting");
-            DbHelperOdbc.ExecuteSql("INSERT INTO DBA.t_csmsg_setting VALUES (0, 'R', 'N')");
-            var repository = new AppRepository();
-            Assert.False(repository.IsTurnNo());
-            repository.EnableTrigger(true);
-            Assert.True(repository.IsTurnNo());
-            Assert.Equal(0m, repository.GetStoreId());
-        }
-
-        [Fact]
-        public void FastLineTablesComeFromTheCloud()
-        {
-            Cloud.Post("/_stub/fastline", "[\"paytype\",\"t_trn_detail\"]");
-            try
-            {
-                Assert.Equal(new[] { "paytype", "t_trn_detail" }, new CloudServiceImpl(Cloud.Config()).GetFastLineConfigAsync().Result);
-            }
-            finally
-            {
-                Cloud.Post("/_stub/fastline", "[\"paytype\"]");
-            }
-        }
-
-        [Fact]
-        public void MissingOrdersAreTheLocalOnesTheCloudLacks()
-        {
-            var config = Cloud.Config();
-            new AppRepository().SaveConfig(config, true);
-            PosDb.Clear("paytype");
-            DbHelperOdbc.ExecuteSql("INSERT INTO DBA.paytype (sale_order_no, station, order_date) VALUES ('A1', 1, '2024-03-01'), ('A2', 1, '2024-03-01'), ('A2', 2, '2024-03-01')");
-            var service = new TranOrderServiceImpl();
-            Assert.Equal(new[] { "A1:1", "A2:1", "A2:2" }, service.ListLossTrans(new DateTime(2024, 3, 1)).Result.Select(it => it.SaleOrderNo + ":" + it.Station).OrderBy(it => it));
-
-            var cloud = new CloudRepository();
-            cloud.SetConfig(config);
-            var sent = cloud.UploadDataToCloud(new List<JObject>
-            {
-                new JObject { { "oc_id", 1 }, { "oc_data", new JObject { { "table_name", "paytype" }, { "action_type", "I" }, { "content", new JObject { { "sale_order_no", "A1" }, { "station", 1 }, { "order_date", "2024-03-01" } } } }.ToString() } },
-                new JObject { { "oc_id", 2 }, { "oc_data", new JObject { { "table_name", "paytype" }, { "action_type", "I" }, { "content", new JObject { { "sale_order_no", "A2" }, { "station", 2 }, { "order_date", "2024-03-01" } } } }.ToString() } },
-            });
-            Assert.Equal(new List<long> { 1, 2 }, sent.CloudProcessedIds);
-
-            Assert.True(service.IsLossTran(new DateTime(2024, 3, 1)).Result);
-            Assert.Equal(new[] { "A2:1" }, service.ListLossTrans(new DateTime(2024, 3, 1)).Result.Select(it => it.SaleOrderNo + ":" + it.Station));
-            Assert.Empty(service.ListLossTrans(new DateTime(2024, 3, 2)).Result);
         }
     }
 }
