@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using Confluent.Kafka;
@@ -85,6 +87,69 @@ namespace SplitUploadService.Tests
                 Assert.Equal(new[] { "Service", "Setting", "About" }, menu);
                 Assert.StartsWith(AppDesc.Instance.Name + "\r\nVersion " + AppDesc.Instance.Version, about);
                 Assert.Equal(new[] { "start", "stop" }, Wait.For(() => Statuses(config.store_id), it => it.Count == 2));
+            }
+        }
+
+        [Fact]
+        public void SettingsConfirmedFromTheHomeWindowRestartTheService()
+        {
+            using (new TempWorkDir())
+            using (var steps = new System.Windows.Forms.Timer { Interval = 300 })
+            {
+                var until = DateTime.Now.AddSeconds(60);
+                var config = SavedConfig();
+                var window = new UploadHomeWindow(0);
+                window.UseSetting<FrmSplitUploadSetting>();
+                var step = 0;
+                steps.Tick += (s, e) =>
+                {
+                    if (step == 0 && Statuses(config.store_id).Contains("start"))
+                    {
+                        step = 1;
+                        window.Home.BeginInvoke((Action)(() => window.Home.MainMenuStrip.Items[1].PerformClick()));
+                    }
+                    else if (step == 1 && Application.OpenForms.OfType<FrmSplitUploadSetting>().FirstOrDefault() is FrmSplitUploadSetting form)
+                    {
+                        step = 2;
+                        form.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<TextBox>().Last().Text = "4";
+                        ((Button)form.AcceptButton).PerformClick();
+                    }
+                    else if (step == 2 && (Statuses(config.store_id).Count(it => it == "start") == 2 || DateTime.Now > until))
+                    {
+                        step = 3;
+                        window.Home.Close();
+                    }
+                };
+                steps.Start();
+
+                window.OnLaunchApp();
+
+                Assert.Equal(4, new AppRepository().LoadConfig().fastLinePeriod);
+                Assert.Equal(2, Statuses(config.store_id).Count(it => it == "start"));
+            }
+        }
+
+        [Fact]
+        public void ExitWhileTheStartUpCheckWaitsOnTheCloudEndsTheWindow()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            using (new TempWorkDir())
+            {
+                var config = SavedConfig();
+                config.cloud_sync_url = $"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/dataupload";
+                new AppRepository().SaveConfig(config);
+                var window = new UploadHomeWindow(0);
+                var ui = new Thread(window.OnLaunchApp) { IsBackground = true };
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.Start();
+                var asked = silent.AcceptTcpClientAsync();
+                Assert.True(asked.Wait(20000));
+                window.Home.BeginInvoke((Action)window.Home.Close);
+                Assert.True(ui.Join(5000));
+                asked.Result.Close();
+                silent.Stop();
+                window.DataService.Stop();
             }
         }
 

@@ -63,7 +63,7 @@ namespace EvmeTor.Market.Core.UI
             {
                 if (DataService.IsAutoStartUp) DataService.Start(this);
             };
-            Home.FormClosed += (s, e) => DataService.Stop();
+            Home.FormClosed += (s, e) => System.Threading.Tasks.Task.Run(() => DataService.Stop());
             Application.Run(Home);
         }
 

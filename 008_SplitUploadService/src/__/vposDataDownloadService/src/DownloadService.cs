@@ -1,3 +1,4 @@
+using EvmeTor.DataService.vposData.UploadService;
 using EvmeTor.DataService.vposDataUploadService.Configuration;
 using EvmeTor.DataService.vposDataUploadService.Mvvm.View;
 using EvmeTor.DataService.vposDataUploadService.Repository;
@@ -145,6 +146,7 @@ namespace EvmeTor.DataService.vposDataDownloadService
                 if (form == null) return;
                 cacheForms[key] = form;
             }
+            if (form is FrmSplitUploadSetting setting) setting.OnConfirmSetting = cfg => ApproveConfig((GlobalConfiguration)cfg);
             form.ShowDialog(Window?.Home);
         }
 
