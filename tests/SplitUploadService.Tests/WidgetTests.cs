@@ -104,6 +104,40 @@ namespace SplitUploadService.Tests
             Assert.False(IsPlain(PaintButtonCells(true, true), newRow));
         }
 
+        class Grid : MingDataGridView
+        {
+            public void ClickCell(int column, int row) => OnCellMouseClick(new DataGridViewCellMouseEventArgs(column, row, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
+        }
+
+        [Fact]
+        public void LoadingButtonColumnPaintsItsButtonAndAfterAClickItsLoadingImage()
+        {
+            var image = new Bitmap(24, 24);
+            using (var g = Graphics.FromImage(image)) g.FillRectangle(Brushes.Red, 0, 0, 24, 12);
+            var grid = new Grid { Size = new Size(300, 120), AllowUserToAddRows = false };
+            grid.Columns.Add(new DataGridViewTextBoxColumn());
+            grid.Columns.Add(new CustomDataGridViewButtonColumn { LoadingImage = image, Width = 100 });
+            grid.Columns.Add(new MyDataGridViewButtonColumn { Text = "Upload", UseColumnTextForButtonValue = true });
+            grid.Rows.Add("A1");
+            grid.Rows.Add("A2");
+            using (var form = new Form { ClientSize = new Size(320, 140) })
+            {
+                form.Controls.Add(grid);
+                form.Show();
+                var cell = grid.GetCellDisplayRectangle(1, 0, false);
+                Func<bool> loading = () =>
+                {
+                    var bitmap = new Bitmap(grid.Width, grid.Height);
+                    grid.DrawToBitmap(bitmap, new Rectangle(Point.Empty, grid.Size));
+                    Assert.False(IsPlain(bitmap, cell));
+                    return Enumerable.Range(cell.X, cell.Width).Any(x => Enumerable.Range(cell.Y, cell.Height).Any(y => bitmap.GetPixel(x, y).ToArgb() == Color.Red.ToArgb()));
+                };
+                Assert.False(loading());
+                grid.ClickCell(1, 0);
+                Assert.True(loading());
+            }
+        }
+
         [Fact]
         public void ButtonColumnsKeepTheirSettingsWhenCloned()
         {

@@ -20,6 +20,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Widget
         public CustomDataGridViewButtonCell()
         {
             AnimationThread.WorkerSupportsCancellation = true;
+            AnimationThread.DoWork += AnimationThread_DoWork2;
         }
 
         private void AnimationThread_DoWork2(object sender, DoWorkEventArgs e)
@@ -106,8 +107,6 @@ namespace EvmeTor.DataService.vposDataUploadService.Widget
             DataGridViewAdvancedBorderStyle advancedBorderStyle,
             DataGridViewPaintParts paintParts)
         {
-            base.Paint(graphics, clipBounds, cellBounds, rowIndex, elementState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts);
-
             ClearGraphics(graphics, cellBounds);
 
             if (showImage && _loadingImage != null)
@@ -133,6 +132,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Widget
             base.OnMouseClick(e);
             if (!showImage)
             {
+                _loadingImage = _loadingImage ?? (OwningColumn as CustomDataGridViewButtonColumn)?.LoadingImage;
                 showImage = true;
                 AnimationThread.RunWorkerAsync();
 
