@@ -138,6 +138,7 @@ namespace SplitUploadService.Tests
             {
                 var config = SavedConfig();
                 config.cloud_sync_url = $"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/dataupload";
+                config.SignalRHost = ""; // no hub: a connection still being made would race the next test's
                 new AppRepository().SaveConfig(config);
                 var window = new UploadHomeWindow(0);
                 var ui = new Thread(window.OnLaunchApp) { IsBackground = true };
