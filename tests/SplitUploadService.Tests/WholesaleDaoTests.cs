@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Globalization;
 using System.Linq;
 using EvmeTor.Market.Core.Database.Helper;
 using EvmeTor.Wholesale.DataService.DAL.Dao;
 using EvmeTor.Wholesale.DataService.DAL.Model.Entity;
+using EvmeTor.Wholesale.DataService.DAL.Util;
 using Xunit;
 
 namespace SplitUploadService.Tests
@@ -37,8 +40,12 @@ namespace SplitUploadService.Tests
             PosDb.Clear("t_quote_lst", "t_quote_detail", "t_company");
             Sql("INSERT INTO DBA.t_company (co_loc) VALUES (5)");
             var dao = new QuoteDao();
-            var quote = new Quote { QuoteNumber = 900, QuoteDate = new DateTime(2024, 3, 1), CustomerNumber = "C1", Total = 10m };
-            Assert.True(dao.Insert(quote, out long id, "N"));
+            var quote = new Quote { QuoteNumber = 900, QuoteDate = new DateTime(2024, 3, 1), CustomerNumber = "C1", Total = 10m, TaxRate = 8.5m };
+            long id;
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { Assert.True(dao.Insert(quote, out id, "N")); }
+            finally { CultureInfo.CurrentCulture = culture; }
             Assert.True(dao.Insert(new Quote { QuoteNumber = 901, QuoteDate = new DateTime(2024, 4, 1) }, out long next, "N"));
             Assert.Equal(id + 1, next);
 
@@ -48,6 +55,7 @@ namespace SplitUploadService.Tests
             Assert.True(dao.UpdateCustom(quote));
             var saved = dao.FindById(900);
             Assert.Equal("it's urgent", saved.Memo);
+            Assert.Equal(8.5m, saved.TaxRate);
             Assert.Equal(5, saved.Location);
             Assert.Equal(new DateTime(2024, 3, 9), saved.DeliveryDate);
             Assert.Equal(new long?[] { 900 }, dao.ListAll("2024-02-01", "2024-03-31").Select(it => it.QuoteNumber));
@@ -55,6 +63,29 @@ namespace SplitUploadService.Tests
             Sql($"INSERT INTO DBA.t_quote_detail (qo_id, qo_entry_no, qo_rate, qo_qty) VALUES ({id}, 1, 1, 1)");
             Assert.True(new QuoteDetailDao().Delete(id));
             Assert.Equal(0L, Convert.ToInt64(PosDb.Scalar("SELECT count(*) FROM DBA.t_quote_detail")));
+        }
+
+        [Table("t_tag", Schema = "DBA")]
+        class Tag
+        {
+            [Column("tg_id")] public Guid Id { get; set; }
+            [Column("tg_day")] public DayOfWeek Day { get; set; }
+        }
+
+        [Fact]
+        public void GeneratedSqlBindsMySqlValuesKeepsThePrefixAndLeavesOutIdentity()
+        {
+            var args = new Dictionary<string, object>();
+            Assert.Equal("INSERT INTO DBA.t_brand_lst (bnd_id, bnd_name, bnd_dsc, bnd_origin, bnd_code) VALUES (?, ?, NULL, NULL, NULL)  ON DUPLICATE KEY UPDATE bnd_name = VALUES(bnd_name) ; ",
+                SQLUtil.InsertOrUpdateSQL4Mysql(new Brand { BndId = 1, BndName = @"C:\Brands\" }, args));
+            Assert.Equal(new object[] { 1, @"C:\Brands\" }, args.Values);
+
+            var save = SQLUtil.CreateSaveSQL(new Brand { BndId = 1, BndName = "One" }, "vpos.");
+            Assert.Contains("INSERT INTO vpos.DBA.t_brand_lst (", save);
+            Assert.Contains("UPDATE vpos.DBA.t_brand_lst SET", save);
+            Assert.DoesNotContain("qo_id", SQLUtil.GenerateInsertSql(new Quote()));
+            var id = Guid.NewGuid();
+            Assert.Equal($"INSERT INTO DBA.t_tag (tg_id, tg_day) VALUES ('{id}', 5) ", SQLUtil.GenerateInsertSql(new Tag { Id = id, Day = DayOfWeek.Friday }));
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -11,7 +12,7 @@ namespace EvmeTor.Wholesale.DataService.DAL.Util
 {
     public class SQLUtil
     {
-        public static string GenerateInsertSql<T>(T obj, string tableNamePrefix = "", Dictionary<string, object> extColumn = null) {
+        public static string GenerateInsertSql<T>(T obj, string tableNamePrefix = "", Dictionary<string, object> extColumn = null, Dictionary<string, object> args = null) {
             Type type = typeof(T);
             string tableName = GetTableName(type);
             PropertyInfo[] properties = type.GetProperties();
@@ -35,10 +36,10 @@ namespace EvmeTor.Wholesale.DataService.DAL.Util
                     var databaseGeneratedAttr = prop.GetCustomAttribute<DatabaseGeneratedAttribute>();
                     if (databaseGeneratedAttr != null && databaseGeneratedAttr.DatabaseGeneratedOption == DatabaseGeneratedOption.Identity)
                     {
-                        value = null; // 自动生成，不插入
+                        continue; // 自动生成，不插入
                     }
 
-                    var formattedValue = FormatValue(value);
+                    var formattedValue = FormatValue(value, args);
                     columns.Append($"{columnName}, ");
                     values.Append($"{formattedValue}, ");
                 }
@@ -46,7 +47,7 @@ namespace EvmeTor.Wholesale.DataService.DAL.Util
 
             if(extColumn != null ) extColumn.ToList().ForEach(it => {
                 var col = it.Key;
-                var value = FormatValue(it.Value);
+                var value = FormatValue(it.Value, args);
                 columns.Append($"{col}, ");
                 values.Append($"{value}, ");
             });
@@ -98,10 +99,19 @@ namespace EvmeTor.Wholesale.DataService.DAL.Util
             return $"UPDATE {tableNamePrefix}{tableName} SET {setClause} {CreateWhere<T>(obj)} ";
         }
 
-        private static string FormatValue(object value)
+        /// <summary>
+        /// 值写成 SQL 常量; 给了 args 时写成参数 ?, 值按顺序加入 args.
+        /// </summary>
+        private static string FormatValue(object value, Dictionary<string, object> args = null)
         {
             if (value == null)
                 return "NULL";
+
+            if (args != null)
+            {
+                args.Add("p" + args.Count, value);
+                return "?";
+            }
 
             if (value is string)
             {
@@ -110,15 +120,23 @@ namespace EvmeTor.Wholesale.DataService.DAL.Util
             else if (value is DateTime)
             {
                 var dateTimeValue = (DateTime)value;
-                var formattedDateTime = dateTimeValue.ToString("yyyy-MM-dd HH:mm:ss.fff"); // 使用 SQL Server 的兼容格式
+                var formattedDateTime = dateTimeValue.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture); // 使用 SQL Server 的兼容格式
                 return $"'{formattedDateTime.Replace("'", "''")}'";
             }
             else if (value is bool)
             {
                 return ((bool)value) ? "1" : "0";
             }
+            else if (value is Guid)
+            {
+                return $"'{value}'";
+            }
+            else if (value is Enum)
+            {
+                return ((Enum)value).ToString("D");
+            }
 
-            return value.ToString();
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         private static string GetTableName(Type type)
@@ -138,8 +156,8 @@ namespace EvmeTor.Wholesale.DataService.DAL.Util
             Type type = typeof(T);
             string tableName = GetTableName(type);
             var whereSQL = CreateWhere(obj);
-            var insertSQL = GenerateInsertSql<T>(obj);
-            var updateSQL = GenerateUpdateSql<T>(obj);
+            var insertSQL = GenerateInsertSql<T>(obj, tableNamePrefix);
+            var updateSQL = GenerateUpdateSql<T>(obj, tableNamePrefix);
             StringBuilder sqlBuilder = new StringBuilder();
             sqlBuilder.Append("IF NOT EXISTS (SELECT 1 FROM " + tableNamePrefix + tableName + " " + whereSQL + " )");
             sqlBuilder.Append(" BEGIN ");
@@ -304,7 +322,10 @@ namespace EvmeTor.Wholesale.DataService.DAL.Util
         }
 
 
-        public static string InsertOrUpdateSQL4Mysql<T>(T entity)
+        /// <summary>
+        /// MySQL 的插入或更新, 值以参数 ? 加入 args.
+        /// </summary>
+        public static string InsertOrUpdateSQL4Mysql<T>(T entity, Dictionary<string, object> args)
         {
 
             Type type = typeof(T);
@@ -312,7 +333,7 @@ namespace EvmeTor.Wholesale.DataService.DAL.Util
 
             var excludeMap = ListAllKey<T>(entity);
 
-            var insertSQL = GenerateInsertSql<T>(entity);
+            var insertSQL = GenerateInsertSql<T>(entity, "", null, args);
             var updateSQL = GenerateUpdateMysql<T>(entity, "", excludeMap);
 
             return insertSQL + " "+ updateSQL + "; ";
