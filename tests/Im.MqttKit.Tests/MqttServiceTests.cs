@@ -128,6 +128,7 @@ namespace Im.MqttKit.Tests
             broker.Kill();
             broker.WaitForExit();
             Assert.True(WaitFor(() => events.Contains("offline")));
+            await Assert.ThrowsAnyAsync<Exception>(() => service.PublishAsync(topic, "lost"));
             broker = Broker(port);
             Assert.True(WaitFor(() => events.Count(it => it == "online") == 2, 40));
 
@@ -142,6 +143,57 @@ namespace Im.MqttKit.Tests
             broker.Kill();
             Thread.Sleep(6000);
             Assert.Equal(new[] { "online", "offline", "online" }, events.ToArray());
+        }
+
+        [Fact]
+        public async Task DisposedDuringTheReconnectDelayItStaysDisconnected()
+        {
+            var port = FreePort();
+            var broker = Broker(port);
+            var events = new ConcurrentQueue<string>();
+            var service = new MqttService("127.0.0.1", port, Id())
+            {
+                Online = s => { events.Enqueue(s); return Task.CompletedTask; },
+                Offline = s => { events.Enqueue(s); return Task.CompletedTask; },
+            };
+            await service.ConnectAsyncWithAutoReconnect();
+            Assert.True(WaitFor(() => events.Count == 1));
+
+            broker.Kill();
+            broker.WaitForExit();
+            Thread.Sleep(1000);
+            broker = Broker(port);
+            Assert.True(WaitFor(() => events.Contains("offline")));
+            await service.DisposeAsync();
+            Thread.Sleep(3000);
+            broker.Kill();
+            Assert.Equal(new[] { "online", "offline" }, events.ToArray());
+        }
+
+        [Fact]
+        public async Task SubscriptionsChangedWhileMessagesArriveMissNone()
+        {
+            var topic = Id() + "/news";
+            var first = 0;
+            var second = 0;
+            var (receiver, _) = await Receiver(Port);
+            receiver.Subscribe(topic, (t, msg) => { Interlocked.Increment(ref first); Thread.Sleep(20); });
+            receiver.Subscribe("+/news", (t, msg) => Interlocked.Increment(ref second));
+            var sender = new MqttService("127.0.0.1", Port, Id());
+            await sender.ConnectAsyncWithAutoReconnect();
+            Thread.Sleep(500);
+
+            var done = false;
+            var churn = new Thread(() => { for (var i = 0; !done; i++) { receiver.Subscribe(topic + "/" + i, (t, msg) => { }); receiver.Unsubscribe(topic + "/" + i); Thread.Sleep(1); } });
+            churn.Start();
+            for (var i = 0; i < 25; i++) await sender.PublishAsync(topic, "m" + i);
+            Assert.True(WaitFor(() => first >= 25));
+            for (var seen = -1; seen != first; Thread.Sleep(1000)) seen = first;  // the broker may send a message once for each of the two filters
+            done = true;
+            churn.Join();
+            Assert.Equal(first, second);
+            await sender.DisposeAsync();
+            await receiver.DisposeAsync();
         }
     }
 }

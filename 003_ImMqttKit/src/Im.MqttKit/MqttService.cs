@@ -1,10 +1,12 @@
 using EvmeTor.im.mqttKit.Model;
 using EvmeTor.Market.Common.Util;
 using MQTTnet;
+using MQTTnet.Exceptions;
 using MQTTnet.Packets;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Text;
@@ -20,7 +22,7 @@ namespace EvmeTor.Im.MqttKit
         private readonly MqttClientOptions _options;
         private string _clientId;
         bool EnableAutoReconnect;
-        private readonly Dictionary<string, Action<string, string>> subscribeTopics = new();
+        private readonly ConcurrentDictionary<string, Action<string, string>> subscribeTopics = new();
         private volatile bool Reconnecting = false;
         private volatile bool stopReconnect = false;
         private volatile int reconnectInterval = 1;
@@ -104,6 +106,7 @@ namespace EvmeTor.Im.MqttKit
         {
             if (!_client.IsConnected)
             {
+                Reconnecting = true;
                 try
                 {
                     var tid = Thread.CurrentThread.ManagedThreadId;
@@ -111,6 +114,8 @@ namespace EvmeTor.Im.MqttKit
                     Log.i(TAG, $"🔄 Attempting to reconnect... ( Delay {reconnectInterval * 1000}ms) ");
 
                     InternalDelay(reconnectInterval, () => stopReconnect);
+                    if (stopReconnect)
+                        return;
 
                     var res = await _client.ConnectAsync(_options);
                     reconnectInterval = 1;
@@ -120,6 +125,10 @@ namespace EvmeTor.Im.MqttKit
                     int delaySec = Math.Min(reconnectInterval * 2, 30);
                     reconnectInterval = delaySec;
                     Log.e(TAG, "Failed to connect the broken. " + ex.Message);
+                }
+                finally
+                {
+                    Reconnecting = false;
                 }
             }
 
@@ -202,6 +211,10 @@ namespace EvmeTor.Im.MqttKit
                 await _client.PublishAsync(mqttMessage);
                 Console.WriteLine($"📤 Published message to {topic}: {message}");
             }
+            else
+            {
+                throw new MqttClientNotConnectedException();
+            }
         }
 
         /// <summary>
@@ -252,7 +265,7 @@ namespace EvmeTor.Im.MqttKit
         {
             if (!subscribeTopics.ContainsKey(topic))
             {
-                subscribeTopics.Add(topic, callback);
+                subscribeTopics.TryAdd(topic, callback);
 
                 if (_client != null && _client.IsConnected)
                 {
@@ -265,7 +278,7 @@ namespace EvmeTor.Im.MqttKit
         {
             if (subscribeTopics.ContainsKey(topic))
             {
-                subscribeTopics.Remove(topic);
+                subscribeTopics.TryRemove(topic, out _);
             }
         }
 
