@@ -81,6 +81,12 @@ namespace SplitUploadService.Tests
             Assert.Equal("sale_order_no|station|cashier_no", (string)message["pk"]);
             Assert.Equal("U", (string)message["action_type"]);
             Assert.Equal("2024-07-01", (string)message["content"]["order_date"]);
+
+            PosDb.Clear("t_out_csmsg");
+            vm.OnUploadAllCommand.Execute(new TranCheckerDTO { orders = new List<OrderDTO> { new OrderDTO { OrderNo = "A1", Station = 1 }, new OrderDTO { OrderNo = "A2", Station = 1 } }, selectDate = day });
+            Wait.OnUi(() => !vm.ShowLoadingCursor);
+            Assert.Equal("Operation complete.", vm.PromptMessage);
+            Assert.Equal(6, Queued().Count);
         }
 
         [Fact]

@@ -31,6 +31,8 @@ namespace SplitUploadService.Tests
             Assert.Equal(new[] { ids[1], ids[2] }, dao.ListRange(ids[1], ids[2]).Select(it => it.Id));
             Assert.Equal(new[] { ids[1] }, dao.ListRangeFrom(ids[1], 1).Select(it => it.Id));
             Assert.Equal(new[] { ids[0] }, dao.ListAll(new List<long> { ids[0] }).Select(it => it.Id));
+            PosDb.Clear("t_out_csmsg");
+            Assert.Equal(0, dao.GetMixId());
         }
 
         [Fact]

@@ -55,9 +55,27 @@ namespace SplitUploadService.Tests
         }
 
         [Fact]
+        public void JobsAddedAtOnceForANewTableAreAllQueued()
+        {
+            var dispatcher = new TaskDispatcher();
+            for (var i = 0; i < 300; i++)
+            {
+                var table = "t" + i;
+                var start = new System.Threading.Barrier(2);
+                var adds = new[] { 1, 2 }.Select(id => System.Threading.Tasks.Task.Run(() =>
+                {
+                    start.SignalAndWait();
+                    dispatcher.AddSubTask(table, new List<PushJobVO> { new PushJobVO { Id = id, Key = table } });
+                })).ToArray();
+                System.Threading.Tasks.Task.WaitAll(adds);
+                Assert.Equal(2, dispatcher.consumerMap[table].Count);
+            }
+        }
+
+        [Fact]
         public void UploadedResponsesRemoveHistoryAndHandOnMergedInformation()
         {
-            PosDb.Clear("t_out_csmsg_bkup");
+            PosDb.Clear("t_out_csmsg_bkup", "t_upld_error");
             DbHelperOdbc.ExecuteSql("INSERT INTO DBA.t_out_csmsg_bkup (ob_id, ob_req_id, ob_data) VALUES (1, 'u1', '{}'), (2, 'u2', '{}')");
             string merged = null;
             var service = new CloudErrorMsgServiceImpl();
@@ -66,13 +84,14 @@ namespace SplitUploadService.Tests
             service.OnProcessUploadedResponses(new List<UploadRespBo>
             {
                 new UploadRespBo { Id = 1, Action = "I", Status = "C", TableName = "paytype", OcData = "{\"requestUserId\":\"u1\"}" },
-                new UploadRespBo { Id = 2, Action = "U", Status = "E", Msg = "bad row", TableName = "paytype", OcData = "{\"requestUserId\":\"u1\"}" },
+                new UploadRespBo { Id = 2, Action = "U", Status = "E", Msg = "bad row", TableName = "paytype", OcAid = 77, OcData = "{\"requestUserId\":\"u1\"}" },
             });
 
             Wait.For(() => merged, it => it != null);
             var info = JArray.Parse(merged);
             Assert.Equal(new[] { "INSERT", "bad row" }, info.Select(it => (string)it["msg"]));
             Assert.Equal("u2", Wait.For(() => PosDb.Scalar("SELECT string_agg(ob_req_id, ',') FROM DBA.t_out_csmsg_bkup").ToString(), it => it == "u2"));
+            Assert.Equal("77 paytype bad row", Wait.For(() => PosDb.Scalar("SELECT string_agg(ue_cloud_id || ' ' || ue_table || ' ' || ue_err_msg, ',') FROM DBA.t_upld_error").ToString(), it => it != ""));
         }
 
         [Fact]

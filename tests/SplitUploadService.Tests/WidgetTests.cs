@@ -27,6 +27,7 @@ namespace SplitUploadService.Tests
         public void EditTextShowsItsHintWhileEmpty()
         {
             var edit = new Edit { Hint = "Store ID" };
+            Assert.Equal("Store ID", edit.Text);
             edit.Leave();
             Assert.Equal("Store ID", edit.Text);
             Assert.Equal(Color.Gray, edit.ForeColor);
@@ -147,8 +148,9 @@ namespace SplitUploadService.Tests
             Assert.False(((MyDataGridViewButtonCell)cell.Clone()).ButtonVisible);
 
             var image = new Bitmap(8, 8);
-            var custom = new CustomDataGridViewButtonColumn { LoadingImage = image, MingVisible = true };
+            var custom = new CustomDataGridViewButtonColumn { LoadingImage = image, MingVisible = true, Name = "upload", HeaderText = "Upload", Width = 90 };
             var copy = (CustomDataGridViewButtonColumn)custom.Clone();
+            Assert.Equal(("upload", "Upload", 90), (copy.Name, copy.HeaderText, copy.Width));
             Assert.Same(image, copy.LoadingImage);
             Assert.True(copy.MingVisible);
             Assert.IsType<CustomDataGridViewButtonCell>(copy.CellTemplate);

@@ -37,7 +37,7 @@ namespace EvmeTor.DataService.vposDataUploadService.DAL
 
         public long GetMixId()
         {
-            string sql = $"SELECT min(oc_id) FROM DBA.t_out_csmsg ";
+            string sql = $"SELECT ISNULL(min(oc_id), 0) FROM DBA.t_out_csmsg ";
             return (long)ExecuteSQLWithReturn(sql);
         }
 

@@ -30,7 +30,7 @@ namespace EvmeTor.DataService.vposDataUploadService
             if (!consumerMap.ContainsKey(key))
             {
                 ConcurrentQueue<PushJobVO> newQueue = new ConcurrentQueue<PushJobVO>();
-                consumerMap.AddOrUpdate(key, s => newQueue, (s, i) => newQueue);
+                consumerMap.AddOrUpdate(key, s => newQueue, (s, i) => i);
             }
 
             //暂时队列

@@ -5,8 +5,6 @@ namespace EvmeTor.DataService.vposDataUploadService.Widget
 {
     public class CustomDataGridViewButtonColumn : DataGridViewColumn
     {
-        private static Type columnType = typeof(CustomDataGridViewButtonColumn);
-
         private System.Drawing.Image _loadingImage;
 
         public CustomDataGridViewButtonColumn()
@@ -51,10 +49,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Widget
 
         public override object Clone()
         {
-            Type t = GetType();
-            CustomDataGridViewButtonColumn c = t == columnType
-                ? new CustomDataGridViewButtonColumn()
-                : (CustomDataGridViewButtonColumn)Activator.CreateInstance(t);
+            CustomDataGridViewButtonColumn c = (CustomDataGridViewButtonColumn)base.Clone();
 
             if (c != null)
             {

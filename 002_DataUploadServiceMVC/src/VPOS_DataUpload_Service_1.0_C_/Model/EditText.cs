@@ -97,6 +97,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Widget
             get { return _hint; }
             set
             {
+                if (this.ForeColor == _hintColor && this.Text == _hint) this.Text = value; // 正显示的 Hint 一同更新
                 _hint = value;
                 this.Invalidate(); // 重繪控制項以反映更改
             }

@@ -222,15 +222,22 @@ namespace EvmeTor.DataService.vposDataUploadService.Mvvm
         {
             ShowLoadingCursor = true;
             ShowLoading = true;
-            if(dto.orders != null && dto.orders.Count > 0)
+            try
             {
-                var order = dto.orders[0];
-                await tranOrderService?.OnUploadOrderAsync(order.OrderNo, order.Station);
+                if(dto.orders != null && dto.orders.Count > 0)
+                {
+                    var order = dto.orders[0];
+                    await tranOrderService?.OnUploadOrderAsync(order.OrderNo, order.Station);
+                }
+                await tranOrderService?.OnUploadReportAsync(dto.selectDate);
+                MingPrompt.MakeText(null, "Operation complete.", MingPrompt.LENGTH_SHORT).Show();
             }
-            await tranOrderService?.OnUploadReportAsync(dto.selectDate);
+            catch (Exception ex)
+            {
+                MyProperty = ex.Message ?? "";
+            }
             ShowLoading = false;
             ShowLoadingCursor = false;
-            MingPrompt.MakeText(null, "Operation complete.", MingPrompt.LENGTH_SHORT).Show();
         }
 
         [RelayCommand]
@@ -259,10 +266,10 @@ namespace EvmeTor.DataService.vposDataUploadService.Mvvm
             {
                 if (dto.orders != null && dto.orders.Count > 0)
                 {
-                    dto.orders.ForEach(async order =>
+                    foreach (var order in dto.orders)
                     {
                         await tranOrderService?.OnUploadOrderAsync(order.OrderNo, order.Station);
-                    });
+                    }
                 }
                 await tranOrderService?.OnUploadReportAsync(dto.selectDate);
                 PromptMessage = "Operation complete.";

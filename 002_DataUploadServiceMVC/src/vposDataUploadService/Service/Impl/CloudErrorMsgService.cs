@@ -38,11 +38,11 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
         };
 
         /// <summary>
-        /// Handles a list of upload responses by removing historical records and merging information for client transmission.
+        /// Handles a list of upload responses by removing historical records, storing the errors and merging information for client transmission.
         /// </summary>
         /// <param name="uploadedResps">A list of UploadRespBo objects representing the upload responses to be processed.</param>
         /// <remarks>
-        /// This method initiates asynchronous operations to remove old records and send merged information to the client.
+        /// This method initiates asynchronous operations to remove old records, store the errors and send merged information to the client.
         /// It checks if the provided list is empty or null and prevents further processing if true.
         /// </remarks>
         public void OnProcessUploadedResponses(List<UploadRespBo> uploadedResps)
@@ -56,7 +56,8 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
             {
                 Task task1 = Task.Run(() => RemoveHistoryRecord(uploadedResps));
                 Task task2 = Task.Run(() => MergeInfoSend2Client(uploadedResps));
-                await Task.WhenAll(task1, task2);
+                Task task3 = Task.Run(() => MarkUploadError(uploadedResps));
+                await Task.WhenAll(task1, task2, task3);
             });
         }
 
@@ -98,7 +99,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
 
             bool result = errorMsgRepository.AddAllErrorMessage(errMssages);
 
-            if (result)
+            if (!result)
             {
                 Log.d(TAG, "Failed to save upload error to database.");
             }

@@ -309,7 +309,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
             {
                 var bodyJson = body.ToString();
                 // 创建HttpClient实例
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
 
                 var request = new HttpRequestMessage(HttpMethod.Post, url);
 
@@ -323,7 +323,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
                 request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
 
                 // 发送POST请求并等待响应
-                HttpResponseMessage response = await client.SendAsync(request);
+                using HttpResponseMessage response = await client.SendAsync(request);
 
                 Console.WriteLine("Call Webapi: [POST] " + url);
                 Console.WriteLine("Request body:\r\n" + bodyJson);
