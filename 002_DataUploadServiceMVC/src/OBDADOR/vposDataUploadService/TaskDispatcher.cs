@@ -9,6 +9,7 @@ namespace EvmeTor.DataService.vposDataUploadService
     public class TaskDispatcher
     {
         private static TaskDispatcher _instance; //单例
+        private static readonly object _lock = new object();
 
         public ConcurrentDictionary<string, ConcurrentQueue<PushJobVO>> consumerMap = new ConcurrentDictionary<string, ConcurrentQueue<PushJobVO>>();
 
@@ -16,9 +17,12 @@ namespace EvmeTor.DataService.vposDataUploadService
         {
             if (_instance == null)
             {
-                if (_instance == null)
+                lock (_lock)
                 {
-                    _instance = new TaskDispatcher();
+                    if (_instance == null)
+                    {
+                        _instance = new TaskDispatcher();
+                    }
                 }
             }
             return _instance;
