@@ -359,7 +359,8 @@ namespace SplitUploadService.Tests
                 service.OnStartup();
                 SignalRClient.Instance.ReportError("Service error: disk full");
                 service.OnShutDown();
-                Assert.Equal(new[] { "start", "Service error: disk full", "stop" }, Wait.For(() => Statuses(config.store_id), it => it.Count == 3));
+                // each report is sent on its own task, so they may arrive in any order
+                Assert.Equal(new[] { "Service error: disk full", "start", "stop" }, Wait.For(() => Statuses(config.store_id), it => it.Count == 3).OrderBy(it => it, StringComparer.Ordinal));
             }
         }
     }
