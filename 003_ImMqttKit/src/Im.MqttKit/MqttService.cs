@@ -263,10 +263,8 @@ namespace EvmeTor.Im.MqttKit
 
         public void Subscribe(string topic, Action<string, string> callback)
         {
-            if (!subscribeTopics.ContainsKey(topic))
+            if (subscribeTopics.TryAdd(topic, callback))
             {
-                subscribeTopics.TryAdd(topic, callback);
-
                 if (_client != null && _client.IsConnected)
                 {
                     _client.SubscribeAsync(topic);
@@ -276,10 +274,7 @@ namespace EvmeTor.Im.MqttKit
 
         public void Unsubscribe(string topic)
         {
-            if (subscribeTopics.ContainsKey(topic))
-            {
-                subscribeTopics.TryRemove(topic, out _);
-            }
+            subscribeTopics.TryRemove(topic, out _);
         }
 
         public async Task DisposeAsync()
