@@ -1,4 +1,4 @@
-using EvmeTor.im.mqttKit.Model;
+using EvmeTor.Im.MqttKit.Model;
 using EvmeTor.Market.Common.Util;
 using MQTTnet;
 using MQTTnet.Exceptions;

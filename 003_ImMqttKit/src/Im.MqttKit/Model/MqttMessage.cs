@@ -1,6 +1,6 @@
 using System;
 
-namespace EvmeTor.im.mqttKit.Model
+namespace EvmeTor.Im.MqttKit.Model
 {
     public class MqttMessage<T>
     {

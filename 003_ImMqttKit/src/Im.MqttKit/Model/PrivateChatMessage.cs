@@ -1,4 +1,4 @@
-namespace EvmeTor.im.mqttKit.Model
+namespace EvmeTor.Im.MqttKit.Model
 {
     public class PrivateChatMessage : MqttMessage<object>
     {

@@ -1,4 +1,3 @@
-using EvmeTor.im.mqttKit.Model;
 using Newtonsoft.Json.Linq;
 
 namespace EvmeTor.Im.MqttKit.Model
