@@ -20,7 +20,6 @@ namespace TestUpdater
         public   async  Task<string> CheckNewUpdateAsync(string appName, string host)
         {
             string current_dir = Directory.GetCurrentDirectory();
-            string exePath = Path.Combine(current_dir, appName + ".exe");
             string updaterPath = Path.Combine(current_dir, "Updater.exe");
 
             string res = string.Empty;
@@ -54,7 +53,6 @@ namespace TestUpdater
         public async Task UpdateNowAsync(string appName, string host)
         {
             string current_dir = Directory.GetCurrentDirectory();
-            string exePath = Path.Combine(current_dir, appName + ".exe");
             string updaterPath = Path.Combine(current_dir, "Updater.exe");
 
             var startInfo = new ProcessStartInfo(updaterPath)
@@ -76,7 +74,6 @@ namespace TestUpdater
         public async Task UpdateNowAsync2(string appName, string host, string mode = "auto", string requires = "interaction")
         {
             string current_dir = Directory.GetCurrentDirectory();
-            string exePath = Path.Combine(current_dir, appName + ".exe");
             string updaterPath = Path.Combine(current_dir, "Updater.exe");
 
             string command = $"{QuoteArgument(updaterPath)} update --mode {QuoteArgument(mode)} --target {QuoteArgument(appName)} --host {QuoteArgument(host)} --requires {QuoteArgument(requires)}".Replace("%", "%%"); // 更新命令

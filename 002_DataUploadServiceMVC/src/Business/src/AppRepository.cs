@@ -37,7 +37,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Repository
         public void SaveConfig(GlobalConfiguration config)
         {
             config.IsFirstRun = false;
-            EvmeTor.Market.Common.Util.LocalStorage.SetItem(STORAGE_NAME, config, EvmeTor.Market.Common.Util.LocalStorage.PUBLIC_SOLUTION);
+            LocalStorage.SetItem(STORAGE_NAME, config, LocalStorage.PUBLIC_SOLUTION);
         }
 
         public void SaveConfig(GlobalConfiguration config, bool isPrivate)
@@ -45,17 +45,17 @@ namespace EvmeTor.DataService.vposDataUploadService.Repository
             config.IsFirstRun = false;
             if (isPrivate)
             {
-                EvmeTor.Market.Common.Util.LocalStorage.SetItem(STORAGE_NAME, config, EvmeTor.Market.Common.Util.LocalStorage.PRIVATE_SOLUTION);
+                LocalStorage.SetItem(STORAGE_NAME, config, LocalStorage.PRIVATE_SOLUTION);
             }
             else
             {
-                EvmeTor.Market.Common.Util.LocalStorage.SetItem(STORAGE_NAME, config, EvmeTor.Market.Common.Util.LocalStorage.PUBLIC_SOLUTION);
+                LocalStorage.SetItem(STORAGE_NAME, config, LocalStorage.PUBLIC_SOLUTION);
             }
         }
 
         public GlobalConfiguration LoadConfig()
         {
-            GlobalConfiguration config = EvmeTor.Market.Common.Util.LocalStorage.GetItem<GlobalConfiguration>(STORAGE_NAME, EvmeTor.Market.Common.Util.LocalStorage.PUBLIC_SOLUTION);
+            GlobalConfiguration config = LocalStorage.GetItem<GlobalConfiguration>(STORAGE_NAME, LocalStorage.PUBLIC_SOLUTION);
             return config;
         }
 
@@ -63,12 +63,12 @@ namespace EvmeTor.DataService.vposDataUploadService.Repository
         {
             if (isPrivate )
             {
-                GlobalConfiguration config = EvmeTor.Market.Common.Util.LocalStorage.GetItem<GlobalConfiguration>(STORAGE_NAME, EvmeTor.Market.Common.Util.LocalStorage.PRIVATE_SOLUTION);
+                GlobalConfiguration config = LocalStorage.GetItem<GlobalConfiguration>(STORAGE_NAME, LocalStorage.PRIVATE_SOLUTION);
                 return config;
             }
             else
             {
-                GlobalConfiguration config = EvmeTor.Market.Common.Util.LocalStorage.GetItem<GlobalConfiguration>(STORAGE_NAME, EvmeTor.Market.Common.Util.LocalStorage.PUBLIC_SOLUTION);
+                GlobalConfiguration config = LocalStorage.GetItem<GlobalConfiguration>(STORAGE_NAME, LocalStorage.PUBLIC_SOLUTION);
                 return config;
             }
 
@@ -80,12 +80,12 @@ namespace EvmeTor.DataService.vposDataUploadService.Repository
 
             if (isPrivate)
             {
-                GlobalConfiguration config = EvmeTor.Market.Common.Util.LocalStorage.GetItem<GlobalConfiguration>(STORAGE_NAME, EvmeTor.Market.Common.Util.LocalStorage.PRIVATE_SOLUTION);
+                GlobalConfiguration config = LocalStorage.GetItem<GlobalConfiguration>(STORAGE_NAME, LocalStorage.PRIVATE_SOLUTION);
                 return config;
             }
             else
             {
-                GlobalConfiguration config = EvmeTor.Market.Common.Util.LocalStorage.GetItem<GlobalConfiguration>(STORAGE_NAME, EvmeTor.Market.Common.Util.LocalStorage.PUBLIC_SOLUTION);
+                GlobalConfiguration config = LocalStorage.GetItem<GlobalConfiguration>(STORAGE_NAME, LocalStorage.PUBLIC_SOLUTION);
                 return config;
             }
         }

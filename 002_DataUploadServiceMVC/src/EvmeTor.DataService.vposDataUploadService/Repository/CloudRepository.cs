@@ -73,7 +73,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Repository
         public CommResult<JObject> PostSyncData(JObject data, Dictionary<String, String> headers = null)
         {
             var url = _config.cloud_sync_url + "/SyncData";
-            var post_data = EvmeTor.Market.Common.Util.JSON.ToJSONString(data);
+            var post_data = JSON.ToJSONString(data);
             string api_res = string.Empty;
             try
             {
@@ -258,7 +258,6 @@ namespace EvmeTor.DataService.vposDataUploadService.Repository
                 return res;
             }
 
-            var checkStr = JSON.ToJSONString(api_res.Data);
             var blockId = api_res.Data.SelectToken("$.block_id")?.ToObject<long>();
             if (blockId == 0)
             {
@@ -642,7 +641,6 @@ namespace EvmeTor.DataService.vposDataUploadService.Repository
             // **************** 构建 Post Data ********************
             var post_data = BuildPostData2(jobs, storeId);
             var jobId = ((JValue)post_data.SelectToken("$.job_id")).ToString();
-            var postBodyStr = JSON.ToJSONString(post_data);
 
             Log.i(TAG, "Post::SyncData(Direct). JobId: " + jobId);
 

@@ -19,8 +19,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Repository
 
         public bool Add(CloudErrMsg bo)
         {
-            var entity = bo as CloudErrMsg;
-            return this.cloudErrMsgDao?.Insert(entity) > 0;
+            return this.cloudErrMsgDao?.Insert(bo) > 0;
         }
 
         public bool AddAllErrorMessage(List<CloudErrMsg> bos)

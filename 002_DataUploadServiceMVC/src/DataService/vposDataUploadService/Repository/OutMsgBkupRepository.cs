@@ -11,7 +11,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Repository
     public class OutMsgBkupRepository : WholesaleDao<OutCsMsgBkup>
     {
         private BaseDao baseDao = new BaseDao();
-        public bool AddAllHistory(List<Model.Entity.OutCsMsgBkup> bos)
+        public bool AddAllHistory(List<OutCsMsgBkup> bos)
         {
            return base.InsertOrUpdate(bos) > 0;  
         }

@@ -79,13 +79,13 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
 
         private void MarkUploadError(List<UploadRespBo> lst)
         {
-            List<Model.Entity.CloudErrMsg> errMssages = lst.Where(it => it.Status == "E")
+            List<CloudErrMsg> errMssages = lst.Where(it => it.Status == "E")
                 .Select(it => new CloudErrMsg
                 {
                     Id = null,
                     CreateTime = DateTime.Now,
                     ExecuteTime = it.UpdateTime,
-                    Data = Market.Common.Util.JSON.ToJSONString(it.OcData),
+                    Data = JSON.ToJSONString(it.OcData),
                     Status = it.Status,
                     Table = it.TableName,
                     CloudId = it.OcAid,

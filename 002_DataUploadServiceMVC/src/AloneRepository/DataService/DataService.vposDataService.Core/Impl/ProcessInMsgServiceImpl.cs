@@ -40,7 +40,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
         {
             if (config is GlobalConfiguration c)
             {
-                _config = c as GlobalConfiguration;
+                _config = c;
             }
 
             cloudRepository = new CloudRepository();
@@ -106,7 +106,6 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
                 validation = true;
                 // 处理失败
                 string error_msg = Convert.ToString(res.error_msg);
-                validation = true;
 
                 // 将失败的记录标识为(Error Block)
                 inMsgRepository.MarkAsError(groupId, status, error_msg);
@@ -158,7 +157,6 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
 
             (bool, long?, object? operationResult, string? error_msg) res = inMsgRepository.OnProcessActionWithResult(content);
 
-            var id = res.Item2;
             JObject body;
 
             if (res.Item1) // 处理成功
@@ -262,7 +260,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        public EvmeTor.Market.Core.CommResult<JObject> OnReportProcessResult(List<JObject> args)
+        public CommResult<JObject> OnReportProcessResult(List<JObject> args)
         {
             var access_token_url = _config.access_token_url;
             var merchantId = _config.merchantId;
@@ -276,7 +274,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
             var bodyJson = body.ToString();
             Console.WriteLine("[POST] -> SyncToMsgStatus -> " + bodyJson);
 
-            Market.Core.CommResult<JObject> res = null;
+            CommResult<JObject> res = null;
             DataUploadApi api = ApiService.Instance.GetDataUploadApi(cloud_sync_url);
             try
             {

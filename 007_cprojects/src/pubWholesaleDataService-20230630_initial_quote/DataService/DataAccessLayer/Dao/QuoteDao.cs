@@ -15,7 +15,7 @@ namespace EvmeTor.Wholesale.DataService.DAL.Dao
             Dictionary<string, object> args = new Dictionary<string, object>();
             args["qo_no"] = id;
             string sql = @"SELECT * FROM DBA.t_quote_lst  WHERE qo_no = ?";
-            return this.QuerySingle(sql, args) as Quote;
+            return this.QuerySingle(sql, args);
         }
 
         public bool Insert(Quote entity, out long identity, string orderStatus)

@@ -31,7 +31,7 @@ namespace EvmeTor.DataService.vposData.SplitUploadService
 
             var window = new UploadHomeWindow(19021);
             window.UseAboutMe<Market.Core.UI.Dialog.CommAboutMe>();
-            window.UseSetting<UploadService.FrmSplitUploadSetting>();
+            window.UseSetting<FrmSplitUploadSetting>();
 
             var builder = MQApplication.CreateBuilder();
             builder.Services.AddExceptionHandler<PushSvrEvceptionHandler>();
@@ -83,7 +83,6 @@ namespace EvmeTor.DataService.vposData.SplitUploadService
             var config = (GlobalConfiguration)cfg;
             var kafkaServerIp = config.kafkaServerIp;
             var marketId = Convert.ToString(config.store_id);
-            var store_name = config.store_name;
 
             kafkaService = new Component.KafkaConsumer.KafkaMonitor(kafkaServerIp, marketId);
             SignalRClient.Instance.Init(kafkaService);
@@ -133,8 +132,7 @@ namespace EvmeTor.DataService.vposData.SplitUploadService
             var config = OnLoadConfig();
             if (config == null)
             {
-                var formObj = GetCacheForm<global::EvmeTor.DataService.vposData.UploadService.FrmSplitUploadSetting>(ServiceMenu.Config);
-                var frmConfig = formObj  as global::EvmeTor.DataService.vposData.UploadService.FrmSplitUploadSetting;
+                var frmConfig = GetCacheForm<FrmSplitUploadSetting>(ServiceMenu.Config) as FrmSplitUploadSetting;
                 frmConfig.StartPosition = FormStartPosition.CenterScreen;
                 frmConfig.OnConfirmSetting = (MGConfig newConfig) =>
                 {
