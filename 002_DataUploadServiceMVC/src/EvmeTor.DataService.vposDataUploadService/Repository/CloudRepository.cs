@@ -178,7 +178,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Repository
             api_res = PostSyncData(post_data, headers);
 
             // Step.2  如果是 201 表示 请求多次了，需要查询工作状态
-            if (api_res == null || api_res.Code == 201)
+            if (api_res == null || api_res.Code == HttpStatusCode.Created.GetCode())
             {
                 api_path = "Get:SyncData(Query)";
                 int RETRY_COUNT = 1;
@@ -540,7 +540,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Repository
             {
                 var api_res = HttpUtil.Get(url, headers);
                 result = JSON.ParseObject<CommResult<JObject>>(api_res);
-                if (result == null || result.Code != 200)
+                if (result == null || result.Code != HttpStatusCode.OK.GetCode())
                 {
                     return null;
                 }
@@ -562,7 +562,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Repository
                 Log.e(TAG, "Failed to get access token. ");
                 return new CommResult<JObject>()
                 {
-                    Code = 401,
+                    Code = HttpStatusCode.Unauthorized.GetCode(),
                     Msg = "Failed to get access token. "
                 };
             }

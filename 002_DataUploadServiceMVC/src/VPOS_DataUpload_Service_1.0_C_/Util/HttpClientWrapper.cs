@@ -40,7 +40,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Util
 
             var content = await response.Content.ReadAsStringAsync();
             var apiResp = ParserResponseContent<CommResult<T>>(content);
-            if (apiResp is not null && apiResp.Code != 200)
+            if (apiResp is not null && apiResp.Code != HttpStatusCode.OK.GetCode())
             {
                 ReportError(apiResp.Msg);
                 return null;
