@@ -3,8 +3,8 @@
 set -eu
 cd "$(dirname "$0")"
 bash stubs/start.sh
-dotnet build 008_SplitUploadService/SplitUploadService.csproj -nologo -v q
-out=008_SplitUploadService/bin/Debug/net48
+dotnet build src/SplitUploadService/SplitUploadService.csproj -nologo -v q
+out=src/SplitUploadService/bin/Debug/net48
 [ -f "$out/SplitUploadService.exe" ] || { echo "start: the build did not produce $out/SplitUploadService.exe" >&2; exit 1; }
 cp -n stubs/updater/Updater.exe "$out/"
 cd "$out"

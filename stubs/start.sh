@@ -22,7 +22,7 @@ if ! listening 55432; then
     -o "-p 55432 -k $pgdata -c listen_addresses=127.0.0.1" start >/dev/null
 fi
 # the database is made anew whenever its setup or schema has changed
-sum=$(cat posdb/setup.sql ../008_SplitUploadService/db/vpos-schema.sql | sha1sum)
+sum=$(cat posdb/setup.sql ../src/SplitUploadService/db/vpos-schema.sql | sha1sum)
 fresh=
 if [ "$(cat "$run/posdb.sum" 2>/dev/null)" != "$sum" ]; then
   psql -h 127.0.0.1 -p 55432 -U postgres -q -c "DROP DATABASE IF EXISTS vpos WITH (FORCE)" -c "DROP ROLE IF EXISTS dba" \
@@ -35,7 +35,7 @@ if ! listening 55433; then
   wait_port 55433
 fi
 if [ -n "$fresh" ]; then
-  PGPASSWORD=sql psql -h 127.0.0.1 -p 55433 -U dba -d vpos -q -v ON_ERROR_STOP=1 -f ../008_SplitUploadService/db/vpos-schema.sql
+  PGPASSWORD=sql psql -h 127.0.0.1 -p 55433 -U dba -d vpos -q -v ON_ERROR_STOP=1 -f ../src/SplitUploadService/db/vpos-schema.sql
   echo "$sum" >"$run/posdb.sum"
 fi
 if ! odbcinst -q -s -n vpos >/dev/null 2>&1; then
