@@ -52,6 +52,14 @@ namespace SplitUploadService.Tests
         }
 
         [Fact]
+        public void SecondInstanceIsKnownByANameWithAnEqualsSign()
+        {
+            var launch = EvmeTor.Security.SecurityLaunch.Instance.SetProductName("Shop=101").SetShutdown(true).Listen(19124).AppLaunch(null);
+            launch.Run();
+            Assert.Throws<EvmeTor.Simple.Exceptions.MultiOpenException>(() => launch.Run());
+        }
+
+        [Fact]
         public void DebugFileTurnsTheLanCheckOff()
         {
             using (var dir = new TempWorkDir())

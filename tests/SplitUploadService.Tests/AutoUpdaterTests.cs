@@ -30,13 +30,21 @@ namespace SplitUploadService.Tests
         }
 
         [Fact]
-        public void CheckUpdateWithoutUpdaterShowsTheError()
+        public void CheckUpdateShowsWhyItCannotUpdate()
         {
-            using (new TempWorkDir())
+            using (var dir = new TempWorkDir())
             using (var boxes = new ModalBoxes())
             {
                 new AutoUpdater().CheckUpdate("SplitUploadService", "http://127.0.0.1:5080", "auto");
                 Assert.Equal(new[] { "Error: 'Updater.exe' not found." }, boxes.Shown);
+
+                // the update's batch file can't be written
+                CopyUpdater(dir.Path);
+                Directory.CreateDirectory(Path.Combine(dir.Path, "update.bat"));
+                new AutoUpdater().CheckUpdate("SplitUploadService", "http://127.0.0.1:5080", "auto");
+                Wait.OnUi(() => boxes.Shown.Count == 2, 10);
+                Assert.Equal(2, boxes.Shown.Count);
+                Assert.StartsWith("Error: ", boxes.Shown[1]);
             }
         }
     }

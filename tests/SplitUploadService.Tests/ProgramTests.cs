@@ -82,6 +82,7 @@ namespace SplitUploadService.Tests
                 steps.Start();
 
                 window.OnLaunchApp();
+                window.DataService.Stop();  // waits for the stop that closing the window began
 
                 Assert.Empty(boxes.Shown);
                 Assert.Equal(new[] { "Service", "Setting", "About" }, menu);
@@ -123,6 +124,7 @@ namespace SplitUploadService.Tests
                 steps.Start();
 
                 window.OnLaunchApp();
+                window.DataService.Stop();  // waits for the stop that closing the window began
 
                 Assert.Equal(4, new AppRepository().LoadConfig().fastLinePeriod);
                 Assert.Equal(2, Statuses(config.store_id).Count(it => it == "start"));
@@ -359,6 +361,7 @@ namespace SplitUploadService.Tests
                 service.OnStartup();
                 SignalRClient.Instance.ReportError("Service error: disk full");
                 service.OnShutDown();
+                Assert.Contains("I/KafkaMonitor: Stopped the consumers.", TempWorkDir.Logged());
                 // each report is sent on its own task, so they may arrive in any order
                 Assert.Equal(new[] { "Service error: disk full", "start", "stop" }, Wait.For(() => Statuses(config.store_id), it => it.Count == 3).OrderBy(it => it, StringComparer.Ordinal));
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using EvmeTor.Market.Core.DataService.Attributes;
 using EvmeTor.Market.Database.Ctrl;
 using Xunit;
@@ -36,6 +37,19 @@ namespace SplitUploadService.Tests
                 SqlGenerator.CreateSaveSQL(item, "it_code = 'A'", "INS", "UPD"));
             Assert.Equal("DELETE FROM DBA.t_item  WHERE 1=1 AND it_code = 'A' AND it_no = 2  ",
                 SqlGenerator.CreateDeleteSQL("DBA.t_item", new Dictionary<string, object> { { "it_code", "A" }, { "it_no", 2 } }));
+        }
+
+        [Fact]
+        public void NumbersKeepTheirPointUnderACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("DELETE FROM DBA.t_item  WHERE 1=1 AND it_price = 1.5  ",
+                    SqlGenerator.CreateDeleteSQL("DBA.t_item", new Dictionary<string, object> { { "it_price", 1.5m } }));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         static readonly List<SybaseDBField> fields = new List<SybaseDBField>

@@ -119,6 +119,10 @@ namespace SplitUploadService.Tests
             try { Directory.Delete(Path, true); } catch (IOException) { }
         }
 
+        /// <summary>What the program logged in the working folder (logs/).</summary>
+        public static string Logged() =>
+            Directory.Exists("logs") ? string.Concat(Directory.GetFiles("logs").Select(File.ReadAllText)) : "";
+
         /// <summary>The checkout's folder, found from the test assembly's place.</summary>
         public static string Repo()
         {

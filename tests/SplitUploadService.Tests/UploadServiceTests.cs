@@ -6,6 +6,7 @@ using EvmeTor.DataService.vposDataUploadService.DAL;
 using EvmeTor.DataService.vposDataUploadService.Model;
 using EvmeTor.DataService.vposDataUploadService.Model.BO;
 using EvmeTor.DataService.vposDataUploadService.Model.Entity;
+using EvmeTor.DataService.vposDataUploadService.Repository;
 using EvmeTor.DataService.vposDataUploadService.Service.Impl;
 using EvmeTor.DataService.vposDataUploadService.Worker;
 using EvmeTor.Market.Core.Database.Helper;
@@ -55,7 +56,21 @@ namespace SplitUploadService.Tests
         }
 
         [Fact]
-        public void JobsAddedAtOnceForANewTableAreAllQueued()
+        public void ARepeatedUploadIsLoggedAsACloudError()
+        {
+            using (new TempWorkDir())
+            {
+                var cloud = new CloudRepository();
+                cloud.SetConfig(Cloud.Config());
+                Func<List<JObject>> jobs = () => new List<JObject> { new JObject { { "oc_id", 1 }, { "oc_data", Job("paytype", "A1") } } };
+                Assert.Null(cloud.UploadDataToCloud(jobs()).Reason);
+                cloud.UploadDataToCloud(jobs());
+                Assert.Contains("E/CloudRepository: CloudRepository::UploadDataNoRetry -> Created", TempWorkDir.Logged());
+            }
+        }
+
+        [Fact]
+        public void JobsAddedAtOnceForANewTableAreAllQueuedOnce()
         {
             var dispatcher = new TaskDispatcher();
             for (var i = 0; i < 300; i++)
@@ -65,10 +80,10 @@ namespace SplitUploadService.Tests
                 var adds = new[] { 1, 2 }.Select(id => System.Threading.Tasks.Task.Run(() =>
                 {
                     start.SignalAndWait();
-                    dispatcher.AddSubTask(table, new List<PushJobVO> { new PushJobVO { Id = id, Key = table } });
+                    dispatcher.AddSubTask(table, new List<PushJobVO> { new PushJobVO { Id = 3, Key = table }, new PushJobVO { Id = id, Key = table } });
                 })).ToArray();
                 System.Threading.Tasks.Task.WaitAll(adds);
-                Assert.Equal(2, dispatcher.consumerMap[table].Count);
+                Assert.Equal(3, dispatcher.consumerMap[table].Count);
             }
         }
 
@@ -92,6 +107,12 @@ namespace SplitUploadService.Tests
             Assert.Equal(new[] { "INSERT", "bad row" }, info.Select(it => (string)it["msg"]));
             Assert.Equal("u2", Wait.For(() => PosDb.Scalar("SELECT string_agg(ob_req_id, ',') FROM DBA.t_out_csmsg_bkup").ToString(), it => it == "u2"));
             Assert.Equal("77 paytype bad row", Wait.For(() => PosDb.Scalar("SELECT string_agg(ue_cloud_id || ' ' || ue_table || ' ' || ue_err_msg, ',') FROM DBA.t_upld_error").ToString(), it => it != ""));
+
+            using (new TempWorkDir())
+            {
+                service.OnProcessUploadedResponses(new List<UploadRespBo> { new UploadRespBo { Id = 3, Action = "I", Status = "C", TableName = "paytype", OcData = "{}" } });
+                Assert.Contains("E/CloudErrorMsgServiceImpl: Failed to process the upload responses.", Wait.For(TempWorkDir.Logged, it => it.Contains("E/")));
+            }
         }
 
         [Fact]

@@ -46,7 +46,8 @@ namespace SplitUploadService.Tests
         [InlineData(EditText.InputTypes.NumberPassword, "a5-.", "5")]
         public void EditTextTakesTheKeysOfItsInputType(EditText.InputTypes type, string keys, string taken)
         {
-            var edit = new Edit { InputType = type };
+            var edit = new Edit { InputType = EditText.InputTypes.NumberPassword };
+            edit.InputType = type;
             Assert.Equal(taken, new string(keys.Where(edit.Press).ToArray()));
             Assert.Equal(type == EditText.InputTypes.NumberPassword, edit.UseSystemPasswordChar);
         }
@@ -126,11 +127,13 @@ namespace SplitUploadService.Tests
                 form.Controls.Add(grid);
                 form.Show();
                 var cell = grid.GetCellDisplayRectangle(1, 0, false);
+                var text = grid.GetCellDisplayRectangle(0, 0, false);
                 Func<bool> loading = () =>
                 {
                     var bitmap = new Bitmap(grid.Width, grid.Height);
                     grid.DrawToBitmap(bitmap, new Rectangle(Point.Empty, grid.Size));
                     Assert.False(IsPlain(bitmap, cell));
+                    Assert.False(IsPlain(bitmap, text));
                     return Enumerable.Range(cell.X, cell.Width).Any(x => Enumerable.Range(cell.Y, cell.Height).Any(y => bitmap.GetPixel(x, y).ToArgb() == Color.Red.ToArgb()));
                 };
                 Assert.False(loading());

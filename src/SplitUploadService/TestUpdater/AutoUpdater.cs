@@ -59,11 +59,11 @@ namespace TestUpdater
             {
                 FileName = updaterPath,
                 Arguments = $"update --target {QuoteArgument(appName)} --host {QuoteArgument(host)}",
-                RedirectStandardOutput = true,
+                RedirectStandardOutput = false,
                 UseShellExecute = false,
                 CreateNoWindow = true
             };
-            Process.Start(startInfo);
+            Process.Start(startInfo)?.Dispose();
         }
 
 
@@ -114,7 +114,7 @@ namespace TestUpdater
             Task.Run(async () =>
             {
                 await UpdateNowAsync2(appName, host, mode);
-            });
+            }).ContinueWith(t => MessageBox.Show(t.Exception.GetBaseException().Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error), TaskContinuationOptions.OnlyOnFaulted);
         }
 
 

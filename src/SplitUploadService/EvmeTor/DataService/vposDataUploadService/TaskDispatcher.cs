@@ -44,9 +44,12 @@ namespace EvmeTor.DataService.vposDataUploadService
 
             jobs?.ForEach(it =>
             {
-                if (!cacheQueue.Contains(it, new PushJobVOEqualityComparer()))
+                lock (cacheQueue)
                 {
-                    cacheQueue.Enqueue(it);
+                    if (!cacheQueue.Contains(it, new PushJobVOEqualityComparer()))
+                    {
+                        cacheQueue.Enqueue(it);
+                    }
                 }
             });
         }
@@ -67,7 +70,7 @@ namespace EvmeTor.DataService.vposDataUploadService
         public int GetHashCode(PushJobVO obj)
         {
             if (obj == null) return 0;
-            return obj.Key?.GetHashCode() ?? 0;
+            return obj.Id.GetHashCode();
         }
 
     }

@@ -49,7 +49,7 @@ namespace EvmeTor.Security.Uitls
 
             foreach (string pair in pairs)
             {
-                string[] kv = pair.Split('=');
+                string[] kv = pair.Split(new[] { '=' }, 2);
                 if (kv.Length != 2) continue;
 
                 string key = kv[0].Trim();

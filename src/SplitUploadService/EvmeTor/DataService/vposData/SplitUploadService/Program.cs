@@ -118,7 +118,7 @@ namespace EvmeTor.DataService.vposData.SplitUploadService
                 });
 
                 await kafkaService.StartAllConsumerAsync();
-            });
+            }).ContinueWith(t => ShowError(t.Exception.GetBaseException().Message), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public override void OnCreateMenu()
@@ -152,8 +152,8 @@ namespace EvmeTor.DataService.vposData.SplitUploadService
             SignalRClient.Instance.ReportStatus(vposDataUploadService.Enums.ServiceStatus.Stop);
             Task.Run(async () =>
             {
-                await kafkaService.StopAllConsumerAsync();
-            });
+                if (kafkaService != null) await kafkaService.StopAllConsumerAsync();
+            }).Wait();
             base.OnShutDown();
         }
 

@@ -322,15 +322,12 @@ namespace EvmeTor.DataService.vposDataUploadService.Repository
                     accessToken: accessToken
                 ).GetAwaiter().GetResult();
             }
-            catch (WebApiException wae)
+            //401处理
+            catch (WebApiException wae) when (wae.Message.ToUpper().Equals("UNAUTHORIZED"))
             {
-                //401处理
-                if (wae.Message.ToUpper().Equals("UNAUTHORIZED"))
-                {
-                    api_res = new CommResult<JObject>();
-                    api_res.Code = (int)HttpStatusCode.Unauthorized;
-                    api_res.Msg = wae.Message;
-                }
+                api_res = new CommResult<JObject>();
+                api_res.Code = (int)HttpStatusCode.Unauthorized;
+                api_res.Msg = wae.Message;
             }
             catch (Exception ex)
             {

@@ -13,6 +13,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Widget
         private static Type cellType = typeof(CustomDataGridViewButtonCell);
 
         private System.Drawing.Image _loadingImage;
+        private System.Drawing.Image _rotatedImage;
         private BackgroundWorker AnimationThread = new BackgroundWorker();
         private bool showImage = false;
         private int CurrentAngle = 0;
@@ -30,8 +31,13 @@ namespace EvmeTor.DataService.vposDataUploadService.Widget
                 CurrentAngle += 45;
                 if (CurrentAngle > 360)
                     CurrentAngle = 0;
-                _loadingImage = WindowsForms1.LoadingDrawable.RotateImage(
-                    (Bitmap)_loadingImage, CurrentAngle);
+                lock (AnimationThread)
+                {
+                    var rotated = _rotatedImage;
+                    _rotatedImage = WindowsForms1.LoadingDrawable.RotateImage(
+                        (Bitmap)_loadingImage, CurrentAngle);
+                    rotated?.Dispose();
+                }
                 DataGridView?.InvalidateCell(this);
                 Console.WriteLine($">>>>>>>>>>>>>>>> {CurrentAngle} <<<<<<<<<<<<<<<<<<");
                 Thread.Sleep(75);
@@ -112,16 +118,22 @@ namespace EvmeTor.DataService.vposDataUploadService.Widget
             if (showImage && _loadingImage != null)
             {
                 // DrawImage in Center
-                graphics.Clear(Color.White);
+                graphics.FillRectangle(Brushes.White, cellBounds);
                 Console.WriteLine("------------------------------> draw loading ");
-                DrawImageInCenter(graphics, _loadingImage, cellBounds);
+                lock (AnimationThread)
+                {
+                    DrawImageInCenter(graphics, _rotatedImage ?? _loadingImage, cellBounds);
+                }
             }
             else
             {
                 Console.WriteLine("------------------------------> draw button ");
-                ButtonRenderer.DrawButton(graphics, cellBounds, "Click Me",
-                    new System.Drawing.Font("Arial", 12, FontStyle.Regular), false,
-                    System.Windows.Forms.VisualStyles.PushButtonState.Normal);
+                using (var font = new System.Drawing.Font("Arial", 12, FontStyle.Regular))
+                {
+                    ButtonRenderer.DrawButton(graphics, cellBounds, "Click Me",
+                        font, false,
+                        System.Windows.Forms.VisualStyles.PushButtonState.Normal);
+                }
             }
         }
 
@@ -130,7 +142,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Widget
         protected override void OnMouseClick(DataGridViewCellMouseEventArgs e)
         {
             base.OnMouseClick(e);
-            if (!showImage)
+            if (!showImage && !AnimationThread.IsBusy)
             {
                 _loadingImage = _loadingImage ?? (OwningColumn as CustomDataGridViewButtonColumn)?.LoadingImage;
                 showImage = true;

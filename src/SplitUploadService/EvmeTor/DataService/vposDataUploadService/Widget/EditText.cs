@@ -130,6 +130,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Widget
                 case InputTypes.Number:
                 case InputTypes.NumberSigned:
                 case InputTypes.NumberDecimal:
+                    this.UseSystemPasswordChar = false;
                     break;
                 case InputTypes.NumberPassword:
                     this.UseSystemPasswordChar = true;

@@ -54,7 +54,7 @@ namespace EvmeTor.Market.Common.Util
         {
             lock (locker)
             {
-                File.Delete(GetPath(key));
+                if (Directory.Exists(dir)) File.Delete(GetPath(key));
             }
         }
     }

@@ -6,6 +6,7 @@ namespace EvmeTor.Market.Database.Ctrl
     using System.Collections.Generic;
     using global::EvmeTor.Market.Core.DataService.Attributes;
     using System.Reflection;
+    using System.Globalization;
 
     public static class SqlGenerator
     {
@@ -108,14 +109,14 @@ namespace EvmeTor.Market.Database.Ctrl
             else if (value is DateTime)
             {
                 DateTime dateTime = (DateTime)value;
-                string dateString = dateTime.ToString("yyyy-MM-dd HH:mm:ss"); // 适应SQL日期时间格式
+                string dateString = dateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture); // 适应SQL日期时间格式
                 return "'" + dateString.Replace("'", "''") + "'";  // 考虑可能的SQL注入
             }
             else if (value is bool)
             {
                 return ((bool)value) ? "1" : "0";
             }
-            return value.ToString();
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
         /// <summary>
         /// 从类型颞部获取TableAttribute的配置

@@ -58,7 +58,7 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
                 Task task2 = Task.Run(() => MergeInfoSend2Client(uploadedResps));
                 Task task3 = Task.Run(() => MarkUploadError(uploadedResps));
                 await Task.WhenAll(task1, task2, task3);
-            });
+            }).ContinueWith(t => Log.e(TAG, "Failed to process the upload responses. " + t.Exception.GetBaseException().Message), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private void MergeInfoSend2Client(List<UploadRespBo> lst)

@@ -91,6 +91,10 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
             {
                 DataUploadApi dataUploadApi = ApiService.Instance.GetDataUploadApi(dataUploadUrl);
                 JArray respData = await dataUploadApi.GetTransNo(dateStr, storeId, accessToken);
+                if (respData == null)
+                {
+                    throw new WebApiException("The order numbers could not be found.");
+                }
 
                 List<PaytypeBO> cloudOrders = respData.Select(it => new PaytypeBO()
                 {
@@ -186,7 +190,11 @@ namespace EvmeTor.DataService.vposDataUploadService.Service.Impl
             string dateStr = selectDate.ToString("yyyy-MM-dd");
             DataUploadApi dataUploadApi = ApiService.Instance.GetDataUploadApi(dataUploadUrl);
             JObject respData = await dataUploadApi.GetReportCount(dateStr, storeId, accessToken);
-            JArray reports = (JArray)respData.SelectToken("$.count_report_lst");
+            JArray reports = (JArray)respData?.SelectToken("$.count_report_lst");
+            if (reports == null)
+            {
+                throw new WebApiException("The 'count_report_lst' property could not be found.");
+            }
             MarketUploadJsonFactory factory = new MarketUploadJsonFactory();
             foreach (var report in reports)
             {
