@@ -8,6 +8,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -267,14 +268,30 @@ namespace EvmeTor.Im.MqttKit
             {
                 if (_client != null && _client.IsConnected)
                 {
-                    _client.SubscribeAsync(topic);
+                    try
+                    {
+                        var result = _client.SubscribeAsync(topic).GetAwaiter().GetResult();
+                        var code = result.Items.First().ResultCode;
+                        if (code > MqttClientSubscribeResultCode.GrantedQoS2)
+                        {
+                            throw new Exception($"The broker refused the subscription to {topic}. [{code}]");
+                        }
+                    }
+                    catch
+                    {
+                        subscribeTopics.TryRemove(topic, out _);
+                        throw;
+                    }
                 }
             }
         }
 
         public void Unsubscribe(string topic)
         {
-            subscribeTopics.TryRemove(topic, out _);
+            if (subscribeTopics.TryRemove(topic, out _) && _client.IsConnected)
+            {
+                _client.UnsubscribeAsync(topic).GetAwaiter().GetResult();
+            }
         }
 
         public async Task DisposeAsync()

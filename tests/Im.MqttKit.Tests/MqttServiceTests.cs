@@ -61,6 +61,24 @@ namespace Im.MqttKit.Tests
         }
 
         [Fact]
+        public async Task AnUnsubscribedFilterIsNoLongerServedByTheBroker()
+        {
+            var root = Id();
+            var (receiver, received) = await Receiver(Port, root + "/+/status", root + "/7/status");
+            var sender = new MqttService("127.0.0.1", Port, Id());
+            await sender.ConnectAsyncWithAutoReconnect();
+            Thread.Sleep(500);
+
+            receiver.Unsubscribe(root + "/7/status");
+            await sender.PublishAsync(root + "/7/status", "open");
+            Assert.True(WaitFor(() => received.Count == 1));
+            Thread.Sleep(1000);
+            Assert.Single(received);
+            await sender.DisposeAsync();
+            await receiver.DisposeAsync();
+        }
+
+        [Fact]
         public async Task PrivateAndBroadcastMessagesArriveAsJson()
         {
             var receiverId = Id();
@@ -143,6 +161,25 @@ namespace Im.MqttKit.Tests
             broker.Kill();
             Thread.Sleep(6000);
             Assert.Equal(new[] { "online", "offline", "online" }, events.ToArray());
+        }
+
+        [Fact]
+        public async Task ASubscriptionTheBrokerRefusesThrowsAndIsNotRestored()
+        {
+            var port = FreePort();
+            var broker = Broker(port);
+            var online = 0;
+            var service = new MqttService("127.0.0.1", port, Id()) { Online = _ => { Interlocked.Increment(ref online); return Task.CompletedTask; } };
+            await service.ConnectAsyncWithAutoReconnect();
+            Assert.True(WaitFor(() => online == 1));
+
+            // mosquitto refuses a '+' inside a level by dropping the client
+            Assert.ThrowsAny<Exception>(() => service.Subscribe(Id() + "/b+", (t, msg) => { }));
+            Assert.True(WaitFor(() => online == 2, 40));
+            Thread.Sleep(7000);
+            Assert.Equal(2, online);
+            await service.DisposeAsync();
+            broker.Kill();
         }
 
         [Fact]
